@@ -306,7 +306,8 @@ namespace Daldarix.RenderOutputSettings.Settings
             // Reading the start element here would step past an end tag that does not exist.
             if (reader.IsEmptyElement)
             {
-                // Nothing to do.
+                // Step past the empty element.
+                reader.Read();
                 return;
             }
 

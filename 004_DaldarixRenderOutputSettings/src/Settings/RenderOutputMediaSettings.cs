@@ -1,0 +1,88 @@
+using System;
+using System.Runtime.Serialization;
+using System.Xml;
+using Daldarix.Common.Interfaces.RenderOutputSettings;
+
+namespace Daldarix.RenderOutputSettings.Settings
+{
+    /// <summary>
+    /// Media sub-settings of a render job. They hold no values of their own yet, so every
+    /// instance equals every other; the XML form is the empty element &lt;MediaSettings /&gt;.
+    /// </summary>
+    [Serializable]
+    public class RenderOutputMediaSettings : RenderOutputSubSettings, IRenderOutputMediaSettings
+    {
+        #region Constructors
+
+        public RenderOutputMediaSettings()
+        {
+        }
+
+        /// <summary>
+        /// Copy constructor behind Clone; the copy shares no state with the source.
+        /// </summary>
+        protected RenderOutputMediaSettings(RenderOutputMediaSettings copy)
+            : base(copy)
+        {
+        }
+
+        public override object Clone()
+        {
+            return new RenderOutputMediaSettings(this);
+        }
+
+        /// <summary>
+        /// Binary deserialization; there are no entries of its own to read.
+        /// </summary>
+        protected RenderOutputMediaSettings(SerializationInfo serializationInfo, StreamingContext streamingContext)
+            : base(serializationInfo, streamingContext)
+        {
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Steps past this object's wrapper element, in its empty or its start/end form.
+        /// </summary>
+        public override void ReadXml(XmlReader reader)
+        {
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+
+            reader.ReadStartElement();
+            reader.ReadEndElement();
+        }
+
+        /// <summary>
+        /// There are no child elements to write; the caller writes the wrapper element.
+        /// </summary>
+        public override void WriteXml(XmlWriter writer)
+        {
+        }
+
+        /// <summary>
+        /// Any other settings type compares unequal.
+        /// </summary>
+        public override bool Compare(IRenderOutputSettingsBase settingObject)
+        {
+            return settingObject is RenderOutputMediaSettings;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is RenderOutputMediaSettings;
+        }
+
+        public override int GetHashCode()
+        {
+            return 0;
+        }
+
+        #endregion
+    }
+}
