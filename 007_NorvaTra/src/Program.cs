@@ -1,0 +1,13 @@
+using System;
+
+namespace NorvaTra
+{
+    static class Program
+    {
+        [STAThread]
+        static int Main()
+        {
+            return new NorvaTraApplication().Run();
+        }
+    }
+}

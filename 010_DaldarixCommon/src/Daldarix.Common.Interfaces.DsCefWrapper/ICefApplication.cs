@@ -1,0 +1,9 @@
+namespace Daldarix.Common.Interfaces.DsCefWrapper
+{
+    /// <summary>
+    /// The contract of the embedded-browser plug-in.
+    /// </summary>
+    public interface ICefApplication
+    {
+    }
+}
