@@ -9,5 +9,6 @@ namespace Daldarix.Common.Base.Diagnostics
 
         public static void Debug(string message) { Logger.Debug(message); }
         public static void Info(string message) { Logger.Info(message); }
+        public static void Warn(string message) { Logger.Warn(message); }
     }
 }

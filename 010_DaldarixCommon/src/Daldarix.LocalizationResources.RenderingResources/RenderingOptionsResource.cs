@@ -37,5 +37,15 @@ namespace Daldarix.LocalizationResources.RenderingResources
         /// The default name of a new render profile.
         /// </summary>
         public static string RO_RenderProfile => ResourceManager.GetString("RO_RenderProfile", Culture);
+
+        /// <summary>
+        /// Viewport status while the scene is sent to the render cluster.
+        /// </summary>
+        public static string NeurayRenderDriver_Uploading_data_for_Cluster_rendering_StatusMessage => ResourceManager.GetString("NeurayRenderDriver_Uploading_data_for_Cluster_rendering_StatusMessage", Culture);
+
+        /// <summary>
+        /// The progress job of a cluster upload.
+        /// </summary>
+        public static string NRD_BoostUpload => ResourceManager.GetString("NRD_BoostUpload", Culture);
     }
 }

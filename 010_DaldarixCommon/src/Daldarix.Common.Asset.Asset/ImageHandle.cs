@@ -1,0 +1,9 @@
+namespace Daldarix.Common.Asset.Asset
+{
+    /// <summary>
+    /// Identifies an image asset.
+    /// </summary>
+    public abstract class ImageHandle : AssetHandle
+    {
+    }
+}

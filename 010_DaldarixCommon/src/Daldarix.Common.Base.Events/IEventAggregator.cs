@@ -1,0 +1,9 @@
+namespace Daldarix.Common.Base.Events
+{
+    /// <summary>
+    /// Hub through which loosely coupled parts exchange events.
+    /// </summary>
+    public interface IEventAggregator
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Daldarix.Common.Base.Renderer
+{
+    /// <summary>
+    /// The render cluster connection changed; the error code tells why when it failed.
+    /// </summary>
+    public class ClusterStatusEventArgs : EventArgs
+    {
+        public ClusterStatusEventArgs(RendererErrorCodeEnum errorCode)
+        {
+            ErrorCode = errorCode;
+        }
+
+        public RendererErrorCodeEnum ErrorCode { get; }
+    }
+}
