@@ -144,9 +144,9 @@ namespace LANLETRA.ProRender.Adapter
             RprLog.Info("-----------------------------------------------------------------------------");
             RprLog.Info("Version: " + System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion);
             RprLog.Info($"Date: {DateTime.Now:MM/dd/yyyy}");
-            RprLog.Info($".NET Version: {Environment.Version}");
+            RprLog.Info($".NET Version: {System.Environment.Version}");
             RprLog.Info($"RadeonProRender Version: {0x00300104u:X}");
-            RprLog.Info($"OS Version: {Environment.OSVersion}");
+            RprLog.Info($"OS Version: {System.Environment.OSVersion}");
             RprLog.Info("-----------------------------------------------------------------------------");
         }
 
@@ -431,7 +431,7 @@ namespace LANLETRA.ProRender.Adapter
             }
             contextId ??= RprApi.MainContextId;
             var context = GetContext(contextId);
-            var renderTarget = new RenderTargets.RprRenderTarget(options, context, this);
+            var renderTarget = new RenderTargets.RprRenderTarget(options, context, this, false);
             this.RenderTargets[contextId].Add(renderTarget);
             return renderTarget;
         }
@@ -586,7 +586,7 @@ namespace LANLETRA.ProRender.Adapter
 
         public float GetCpuLoad() => 0;
 
-        public int GetCpuProcessorCount() => Environment.ProcessorCount;
+        public int GetCpuProcessorCount() => System.Environment.ProcessorCount;
 
         /// <summary>
         /// Unknown ids report false because HasGPU is checked first.

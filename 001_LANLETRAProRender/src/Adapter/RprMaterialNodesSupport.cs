@@ -1,4 +1,3 @@
-using LANLETRA.ProRender.Bindings;
 using LANLETRA.ProRender.Common;
 
 namespace LANLETRA.ProRender.Adapter

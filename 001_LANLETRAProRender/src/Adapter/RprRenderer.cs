@@ -6,7 +6,7 @@ using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Renderer;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Raytrace;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 using LANLETRA.ProRender.Common;
 using LANLETRA.ProRender.RprPp;
 using RprStatus = FireRender.LANLETRA.RenderEngine.Core.Rpr.Status;

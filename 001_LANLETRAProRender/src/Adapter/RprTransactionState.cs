@@ -3,20 +3,15 @@ namespace LANLETRA.ProRender.Adapter
     using global::LANLETRA.ProRender.Adapter.Environment;
     using global::LANLETRA.ProRender.Adapter.Lights;
     using global::LANLETRA.ProRender.Adapter.Materials;
-    using global::LANLETRA.ProRender.Adapter.PostProcess.Mips;
     using global::LANLETRA.ProRender.Adapter.Viz;
     using global::LANLETRA.ProRender.Common;
-    using global::LANLETRA.ProRender.ImageFilter;
-    using global::LANLETRA.ProRender.MIPToRpr;
     using global::LANLETRA.ProRender.RadeonProRender;
     using global::LANLETRA.ProRender.RadeonProRender.Lights;
     using global::LANLETRA.ProRender.RadeonProRender.MaterialNodes;
-    using global::Daldarix.Common.Base.Log;
     using global::Daldarix.Common.Base.Types;
     using global::Daldarix.Common.Interfaces.Raytrace;
     using global::Daldarix.Common.Interfaces.Raytrace.Data;
-    using global::Daldarix.Common.Interfaces.Raytrace.Image;
-    using global::FireRender.LANLETRA.RenderEngine.Core.Rpr;
+    using static global::FireRender.LANLETRA.RenderEngine.Core.Rpr;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -567,7 +562,7 @@ namespace LANLETRA.ProRender.Adapter
 
             if (SupportsMotionBlur && motionBlurSupport && !rprCamera.GetMotionTransforms().SequenceEqual(new[] { motionTransform }))
             {
-                rprCamera.SetMotionTransform(motionTransform);
+                rprCamera.SetMotionTransform(motionTransform, 0);
 
                 MarkDirtyIf(isRoot);
             }
@@ -1524,7 +1519,7 @@ namespace LANLETRA.ProRender.Adapter
 
             if (SupportsMotionBlur && motionBlurSupport && !rprShape.GetMotionTransforms().SequenceEqual(new[] { motionTransform }))
             {
-                rprShape.SetMotionTransform(motionTransform);
+                rprShape.SetMotionTransform(motionTransform, 0);
 
                 MarkDirtyIf(visibility);
             }

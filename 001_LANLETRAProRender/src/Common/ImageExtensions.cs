@@ -100,6 +100,14 @@ namespace LANLETRA.ProRender.Common
             }
         }
 
+        private static unsafe void SwapImagePixels(byte* src, byte* dst, int pos1, int pos2, int numComponents)
+        {
+            for (var i = 0; i < numComponents; i++)
+            {
+                (dst[pos2 + i], dst[pos1 + i]) = (src[pos1 + i], src[pos2 + i]);
+            }
+        }
+
         /// <summary>
         /// Flips the image. Note: src == dst is only possible if either flipX or flipY is true.
         /// </summary>
@@ -275,7 +283,7 @@ namespace LANLETRA.ProRender.Common
         /// the flip, then the tile crop, and the order matters: the tile coordinates refer to the
         /// final, flipped frame.
         /// </summary>
-        public static unsafe RprImage CreateRprImageForEnvironment(RprContext context, Image image,
+        public static unsafe RprImage CreateRprImageForEnvironment(this RprContext context, Image image,
             bool flipY, bool flipX, Rect2F tile, float newAspectRatio = 0)
         {
             var ldrData = image.LDRColorData;
@@ -385,7 +393,7 @@ namespace LANLETRA.ProRender.Common
         /// Material textures are always flipped vertically into a new buffer. LDR or RGBE data is
         /// chosen over HDR.
         /// </summary>
-        public static unsafe RprImage CreateRprImageForMaterials(RprContext context, Image image)
+        public static unsafe RprImage CreateRprImageForMaterials(this RprContext context, Image image)
         {
             var width = (uint) image.Resolution.X;
             var height = (uint) image.Resolution.Y;

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using LANLETRA.ProRender.Adapter.RprApi;
+using static LANLETRA.ProRender.Adapter.RprApi;
 using Daldarix.Common.Base.Diagnostics;
 
 namespace LANLETRA.ProRender.Common

@@ -284,7 +284,7 @@ namespace LANLETRA.ProRender.Common
         /// <summary>
         /// Vertices are transformed before the cross product, so scaling in transform is counted.
         /// </summary>
-        public static float CalculateArea(VizObject<TriangleMesh> triangleMesh, Matrix4x4 transform)
+        public static float CalculateArea(this VizObject<TriangleMesh> triangleMesh, Matrix4x4 transform)
         {
             var lockArea = new object();
             var area = 0.0f;

@@ -57,7 +57,7 @@ namespace LANLETRA.ProRender.Common
         /// </summary>
         /// <param name="tile">Valid screen tile</param>
         /// <param name="resolution">The resolution of the view/image</param>
-        public static Vector2 CalculateLensShift(Tile tile, Int2 resolution)
+        public static Vector2 CalculateLensShift(this Tile tile, Int2 resolution)
         {
             // Result: the offset of the tile center from the image center, divided by the tile
             // size. For example, a 960-wide image with a 480-wide tile at x 480 gives

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 
 namespace LANLETRA.ProRender.RadeonProRender
 {

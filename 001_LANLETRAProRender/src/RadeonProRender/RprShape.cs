@@ -5,11 +5,11 @@ using System.Numerics;
 using System.Runtime.InteropServices;
 using LANLETRA.ProRender.Common;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
-using LANLETRA.ProRender.RadeonProRender.Primvars;
 using Daldarix.Common.Graphics;
 using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces.Raytrace.Data;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using FireRender.LANLETRA.RenderEngine.Core;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 
 namespace LANLETRA.ProRender.RadeonProRender
 {

@@ -2,7 +2,7 @@ using System;
 using System.Numerics;
 using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 
 namespace LANLETRA.ProRender.Adapter.Environment
 {
@@ -31,7 +31,7 @@ namespace LANLETRA.ProRender.Adapter.Environment
 			// SetBrightness.
 			_brightnessNode = ChildrenNodes.Mul(_textureNode, _brightness);
 			_uvNode = ChildrenNodes.UvProcedural(MaterialNodeUvtype.SPHERICAL);
-			_rotationNode = ChildrenNodes.Add(_uvNode);
+			_rotationNode = ChildrenNodes.Add(_uvNode, 0f);
 			_textureNode.SetUv(_rotationNode);
 			// The front face is transparent and the back face emits the image. The image is
 			// therefore seen only from inside the sphere.

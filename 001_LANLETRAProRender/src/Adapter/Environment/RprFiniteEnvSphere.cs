@@ -2,7 +2,7 @@ using System;
 using System.Numerics;
 using LANLETRA.ProRender.Common;
 using LANLETRA.ProRender.RadeonProRender;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 
 namespace LANLETRA.ProRender.Adapter.Environment
 {

@@ -6,14 +6,13 @@ using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RprPp;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.Profiler;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.LocalizationResources.EULAResources;
 using Daldarix.LocalizationResources.MainResources;
 using Daldarix.UDrive.Drawing.Interfaces;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr.HybridPro;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr.HybridPro;
 
 namespace LANLETRA.ProRender.Adapter.HybridPro
 {

@@ -5,7 +5,7 @@ using LANLETRA.ProRender.Common;
 using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
 using Daldarix.Common.Base.Types;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 
 #endregion
 

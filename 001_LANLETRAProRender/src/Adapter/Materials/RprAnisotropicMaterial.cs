@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
-using LANLETRA.ProRender.RadeonProRender.MaterialNodes.ArithmeticOps;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Base.Maths;

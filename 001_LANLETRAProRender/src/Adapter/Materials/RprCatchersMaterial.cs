@@ -1,7 +1,6 @@
 using LANLETRA.ProRender.Common;
 using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
-using LANLETRA.ProRender.RadeonProRender.MaterialNodes.ArithmeticOps;
 
 namespace LANLETRA.ProRender.Adapter.Materials
 {

@@ -1,6 +1,5 @@
 using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
-using LANLETRA.ProRender.Adapter.Transfer;
 using LANLETRA.ProRender.Adapter.Viz;
 using Daldarix.Common.Base.Types;
 using System.Collections.Generic;

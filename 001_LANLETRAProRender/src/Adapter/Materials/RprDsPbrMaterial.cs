@@ -6,7 +6,7 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Raytrace.Data;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Numerics;
 using System.Text;
 using System.Xml;
-using LANLETRA.ProRender.Adapter.Core;
 using LANLETRA.ProRender.Common;
 using LANLETRA.ProRender.MaterialX;
 using LANLETRA.ProRender.MaterialX.Nodes;

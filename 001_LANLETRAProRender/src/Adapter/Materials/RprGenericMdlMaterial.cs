@@ -4,7 +4,7 @@ using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Raytrace.Data;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 using System.Collections.Generic;
 
 namespace LANLETRA.ProRender.Adapter.Materials

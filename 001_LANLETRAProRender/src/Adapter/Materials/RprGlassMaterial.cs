@@ -1,5 +1,5 @@
 using LANLETRA.ProRender.RadeonProRender;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
 using System;
 using System.Collections.Generic;

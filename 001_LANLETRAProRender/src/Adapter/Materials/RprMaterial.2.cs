@@ -1,6 +1,5 @@
 using LANLETRA.ProRender.Adapter.Viz;
 using LANLETRA.ProRender.RadeonProRender;
-using LANLETRA.ProRender.RadeonProRender.Materials;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using System.Collections.Generic;

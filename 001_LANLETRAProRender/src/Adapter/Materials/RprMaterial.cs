@@ -5,7 +5,7 @@ using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using LANLETRA.ProRender.Common;
 using LANLETRA.ProRender.RadeonProRender;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
 using System;
 using System.Collections.Generic;

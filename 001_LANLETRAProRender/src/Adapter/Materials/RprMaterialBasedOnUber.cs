@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
 using Daldarix.Common.Base.Types;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 
 namespace LANLETRA.ProRender.Adapter.Materials
 {

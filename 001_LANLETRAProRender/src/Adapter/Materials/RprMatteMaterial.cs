@@ -3,7 +3,6 @@ using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.Texture;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 
 namespace LANLETRA.ProRender.Adapter.Materials

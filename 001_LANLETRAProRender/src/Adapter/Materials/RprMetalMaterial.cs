@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
-using Daldarix.Common.Base.Data;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.Texture;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 
 namespace LANLETRA.ProRender.Adapter.Materials

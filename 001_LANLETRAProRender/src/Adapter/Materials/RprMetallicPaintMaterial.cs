@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using LANLETRA.ProRender.Adapter.Extensions;
 using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.Texture;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 
 namespace LANLETRA.ProRender.Adapter.Materials

@@ -5,9 +5,8 @@ using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.Texture;
 using Daldarix.Common.Interfaces.Raytrace.Data;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 
 namespace LANLETRA.ProRender.Adapter.Materials
 {

@@ -27,7 +27,7 @@ internal class RprPlasticMaterial : RprLegacyMaterial<PlasticMaterial>
     {
         var diffuse = vizMaterial.DiffuseColor.Max();
         Uber.SetDiffuseWeight(diffuse);
-        Uber.SetDiffuseColor(GetColor(textures, TextureChannel.Diffuse, vizMaterial.DiffuseColor, inGamma: 2.2f));
+        Uber.SetDiffuseColor(GetColor(textures, TextureChannel.Diffuse, vizMaterial.DiffuseColor, gamma: 2.2f));
 
         if (TransactionState.UberSupport.DiffuseRoughness)
         {

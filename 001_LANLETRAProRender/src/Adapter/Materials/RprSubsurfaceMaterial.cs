@@ -32,7 +32,7 @@ internal class RprSubsurfaceMaterial : RprLegacyMaterial<SubsurfaceMaterial>
         var ior = Math.Max(vizMaterial.IndexOfRefraction, 1.0001f);
 
         Uber.SetReflectionWeight(1);
-        Uber.SetReflectionColor(GetColor(textures, TextureChannel.Specular, vizMaterial.ReflectionColor, inGamma: 2.2f));
+        Uber.SetReflectionColor(GetColor(textures, TextureChannel.Specular, vizMaterial.ReflectionColor, gamma: 2.2f));
         Uber.SetReflectionIor(ior);
         Uber.SetReflectionRoughness(GetReflectionRoughness(vizMaterial.Roughness, textures));
 

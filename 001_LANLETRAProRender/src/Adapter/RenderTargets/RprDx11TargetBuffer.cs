@@ -1,7 +1,6 @@
 using LANLETRA.ProRender.Common;
 using LANLETRA.ProRender.GraphicsTools;
 using LANLETRA.ProRender.RprPp;
-using Daldarix.Common.Base.Enums;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Raytrace;

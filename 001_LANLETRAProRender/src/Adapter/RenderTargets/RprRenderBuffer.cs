@@ -2,7 +2,7 @@ using LANLETRA.ProRender.Common;
 using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RprPp;
 using Daldarix.Common.Base.Types;
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 using System;
 using System.Collections.Generic;
 

@@ -172,7 +172,7 @@ namespace LANLETRA.ProRender.Adapter.RenderTargets
             _canvases.Clear();
 
             // Each set flag becomes one canvas in enum order; None is skipped as it has no bit.
-            _canvases = Enum.GetValues(typeof(RenderLayers)).Cast<RenderLayers>().Where(rc => rc != RenderLayers.None && renderCanvases.HasFlag(rc)).ToList();
+            _canvases = Enum.GetValues(typeof(RenderLayers)).Cast<RenderLayers>().Distinct().Where(rc => rc != RenderLayers.None && renderCanvases.HasFlag(rc)).ToList();
 
             // An empty selection keeps one None canvas, which RebuildLayers builds as a beauty
             // canvas.

@@ -1,4 +1,3 @@
-using LANLETRA.ProRender.Core.Constants;
 
 namespace LANLETRA.ProRender.Adapter.Viz
 {

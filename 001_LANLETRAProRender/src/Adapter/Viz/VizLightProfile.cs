@@ -1,4 +1,3 @@
-using LANLETRA.ProRender.Bindings;
 using LANLETRA.ProRender.Common;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Raytrace.Data;

@@ -1,4 +1,4 @@
-using FireRender.LANLETRA.RenderEngine.Core.Rpr;
+using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 
 namespace LANLETRA.ProRender.RadeonProRender.MaterialNodes
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using LANLETRA.ProRender.Common;
 using static FireRender.LANLETRA.RenderEngine.Core.Rpr;
 
 namespace LANLETRA.ProRender.RadeonProRender.MaterialNodes;
