@@ -67,6 +67,32 @@ namespace LANLETRA.ProRender.Tests
         }
 
         [Fact]
+        public void AShapeNormalizesTheNormalsOfItsMesh()
+        {
+            using (var scene = new ProRenderScene())
+            {
+                scene.Declare(ProRenderScene.Camera(), CameraPosition);
+                var mesh = new TriangleMesh
+                {
+                    Vertices = { new Float3(0, 0, 0), new Float3(1, 0, 0), new Float3(0, 0, 1) },
+                    Normals = { new Float3(0, 3, 0), new Float3(0, 0.5f, 0), new Float3(4, 0, 3) },
+                    UVs = { new Float2(0, 0), new Float2(1, 0), new Float2(0, 1) },
+                    Faces = { new Int3(0, 1, 2) },
+                };
+                using (var tx = scene.Api.CreateTransaction())
+                {
+                    tx.DeclareTriangleMesh("tilted", mesh);
+                    tx.DeclareInstance("tiltedInstance", new Instance { Attached = "tilted" });
+                }
+                scene.Renderer().Render(scene.Target(), false);
+
+                Assert.Equal(new Float3(0, 1, 0), mesh.Normals[0]);
+                Assert.Equal(new Float3(0, 1, 0), mesh.Normals[1]);
+                Assert.Equal(0.8f, mesh.Normals[2].X, 5);
+            }
+        }
+
+        [Fact]
         public void R3_RenderWithPostProcessingGivesTheEnvironmentAndFollowsItsChange()
         {
             using (var scene = new ProRenderScene())

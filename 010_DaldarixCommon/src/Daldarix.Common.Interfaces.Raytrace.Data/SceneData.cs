@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Daldarix.Common.Base.Collections;
 using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Common.Interfaces.Raytrace.Data
@@ -91,14 +92,17 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
         public TriangleMesh()
         {
             Vertices = new List<Float3>();
-            Normals = new List<Float3>();
+            Normals = new ValueList<Float3>();
             UVs = new List<Float2>();
             Faces = new List<Int3>();
         }
 
         public List<Float3> Vertices { get; set; }
 
-        public List<Float3> Normals { get; set; }
+        /// <summary>
+        /// Normals, one per vertex; an element can be changed in place (the ProRender shape normalizes them).
+        /// </summary>
+        public ValueList<Float3> Normals { get; set; }
 
         public List<Float2> UVs { get; set; }
 
