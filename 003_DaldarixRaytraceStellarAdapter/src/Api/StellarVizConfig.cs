@@ -104,7 +104,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
         
         public bool ValueEquals(StellarVizConfig other)
         {
-            if (this == other)
+            if (ReferenceEquals(this, other))
                 return true;
  
             if (other is null)

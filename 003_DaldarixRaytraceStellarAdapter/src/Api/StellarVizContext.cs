@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using Daldarix.Common.Base.Disposables;
 using System.Collections.Specialized;
 
 using Daldarix.Common.Base.General;
@@ -15,7 +14,6 @@ using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.Common.Base.Events;
 using Daldarix.Common.Base.Types.Interfaces;
 using Daldarix.Common.Interfaces.Drawing;
-using Daldarix.Common.Interfaces.Factories;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;

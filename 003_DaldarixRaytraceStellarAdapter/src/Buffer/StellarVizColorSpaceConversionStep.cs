@@ -1,5 +1,4 @@
 using Daldarix.Common.Base.Types;
-using Stellar;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Daldarix.Raytrace.Viz3D.Graph.Stellar;
-using Stellar.Engine;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Buffer;
 
@@ -13,7 +11,7 @@ public class StellarVizDenoisingAovStep : StellarVizStep
     private readonly int _startPass;
 
     public StellarVizDenoisingAovStep(StellarVizStep colorInput, StellarVizStep albedoInput, StellarVizStep normalsInput, StellarVizStep aovInput, int startPass = 1)
-        : base((IEnumerable<StellarVizStep>)new StellarVizStep[4] { colorInput, albedoInput, normalsInput, aovInput })
+        : base(new StellarVizStep[4] { colorInput, albedoInput, normalsInput, aovInput })
     {
         _startPass = startPass;
     }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Daldarix.Raytrace.Viz3D.Graph.Stellar;
-using Stellar.Engine;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Buffer;
 
@@ -16,7 +14,7 @@ public class StellarVizDenoisingStep : StellarVizStep
     private readonly int _startPass;
 
     public StellarVizDenoisingStep(StellarVizStep colorInput, StellarVizStep albedoInput, StellarVizStep normalsInput, StellarDenoiserMode mode, int startPass = 1)
-        : base((IEnumerable<StellarVizStep>)new StellarVizStep[3] { colorInput, albedoInput, normalsInput })
+        : base(new StellarVizStep[3] { colorInput, albedoInput, normalsInput })
     {
         _mode = mode;
         // startPass defaults to 1.

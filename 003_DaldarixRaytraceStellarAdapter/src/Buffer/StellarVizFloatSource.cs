@@ -1,6 +1,4 @@
 using System;
-using Daldarix.Raytrace.Viz3D.Graph.Stellar;
-using Stellar.Engine;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Buffer;
 

@@ -8,13 +8,10 @@ using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Raytrace;
-using Daldarix.Common.Interfaces.Scene;
 using Daldarix.Raytrace.Stellar.Adapter.Extensions;
 using Daldarix.UDrive.Drawing.Interfaces;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
-using Stellar.Core;
-using Stellar.Engine;
 using Texture2D = SharpDX.Direct3D11.Texture2D;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Buffer

@@ -1,7 +1,5 @@
 using System;
 using Daldarix.Common.Base.Types;
-using Daldarix.Raytrace.Viz3D.Graph.Stellar;
-using Stellar.Engine;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Buffer;
 

@@ -561,7 +561,7 @@ public class StellarVizRenderGraph : StellarVizItem<StellarRenderGraph>
         private void SetDistanceSource()
         {
             AddStep("DistanceSource",
-                new StellarVizDistanceSource(StellarDistanceMode.ALPHA_WEIGHTED, RenderGraph.RenderTechnique));
+                new StellarVizDistanceSource(StellarDistanceMode.ALPHA_WEIGHTED, RenderGraph.RenderTechnique, false));
             BindStepToSink("DistanceSource");
         }
     }
@@ -655,7 +655,7 @@ public class StellarVizRenderGraph : StellarVizItem<StellarRenderGraph>
             var enableBackground = false;
             if(RenderLayer == RenderLayers.LAYER_BEAUTY)
             {
-                var camera = _context.Scene.CurrentCamera();
+                var camera = _context.Scene.CurrentCamera(0);
                 // A backplate is composited here only on the beauty layer, when the camera names
                 // one and backplate lens effects are off. Otherwise the backplate is not handled
                 // in this graph.
@@ -721,8 +721,8 @@ public class StellarVizRenderGraph : StellarVizItem<StellarRenderGraph>
                 StellarVizStep getAlpha = GetStep(nextStep);
                 // For alpha a this computes (a - 1) * (a - 1) and writes it back as alpha. For
                 // example, a = 0.25 gives (-0.75) * (-0.75) = 0.5625, and a = 1 gives 0.
-                StellarVizStep minusOne = new StellarVizFloatSource(-1, -1, -1, 0);
-                StellarVizStep one = new StellarVizFloatSource(1, 1, 1, 0);
+                StellarVizStep minusOne = new StellarVizFloatSource(-1, -1, -1, 0, 4);
+                StellarVizStep one = new StellarVizFloatSource(1, 1, 1, 0, 4);
                 StellarVizStep firstAdd = new StellarVizMath2Step(minusOne, getAlpha, StellarMathOp2.ADD);
                 StellarVizStep secondSub =
                     new StellarVizMath2Step(getAlpha, one, StellarMathOp2.SUB);
@@ -818,7 +818,7 @@ public class StellarVizRenderGraph : StellarVizItem<StellarRenderGraph>
             if(RenderGraph.RenderTarget.ToonEnabled)
             {
                 AddStep(DISTANCE_SOURCE,
-                    new StellarVizDistanceSource(StellarDistanceMode.ALPHA_WEIGHTED, _context.RenderTechnique));
+                    new StellarVizDistanceSource(StellarDistanceMode.ALPHA_WEIGHTED, _context.RenderTechnique, false));
             }
 
             return IMAGE_SOURCE;
@@ -863,7 +863,7 @@ public class StellarVizRenderGraph : StellarVizItem<StellarRenderGraph>
             AddStep(TOON_OUTLINE_COLOR_SOURCE,
                 new StellarVizFloatSource(RenderGraph.RenderTarget.ToonEdgeColor.R,
                     RenderGraph.RenderTarget.ToonEdgeColor.G,
-                    RenderGraph.RenderTarget.ToonEdgeColor.B));
+                    RenderGraph.RenderTarget.ToonEdgeColor.B, 0, 4));
             AddStep(TOON_SWIZZLING_STEP,
                 new StellarVizSwizzlingStep("rrr0"));
             BindStepToStep(TOON_OUTLINE_STEP, TOON_SWIZZLING_STEP);
@@ -920,7 +920,7 @@ public class StellarVizRenderGraph : StellarVizItem<StellarRenderGraph>
                     RenderGraph.RenderTarget.PostProcessing.CrushBlacks));
             BindStepToStep(EXPOSURE_STEP, PHOTOGRAPHIC_TONEMAPPING_STEP);
 
-            var camera = _context.Scene.CurrentCamera();
+            var camera = _context.Scene.CurrentCamera(0);
             // Without a current camera, the vignette falls back to the target's default focal
             // length.
             var cameraFocalLength = camera != null ? camera.VizCamera.FocalLength : RenderGraph.RenderTarget.MagicVignetteFocalLength;
@@ -945,7 +945,7 @@ public class StellarVizRenderGraph : StellarVizItem<StellarRenderGraph>
             AddStep(BACKPLATE_MIX_STEP, new StellarVizMixStep());
             AddStep(BACKPLATE_IMAGE_SOURCE, new StellarVizBufferSource());
             AddStep(BACKPLATE_COLORSPACE_STEP, new StellarVizColorSpacesRGBtoLinearsRGBConversionStep());
-            var camera = _context.Scene.CurrentCamera();
+            var camera = _context.Scene.CurrentCamera(0);
             // Fill mode stretches the backplate to the full frame with no offset. The other branch
             // shrinks it to keep its own aspect and pads the margins.
             if(camera.Attributes.GetBool("env_fillBackground"))

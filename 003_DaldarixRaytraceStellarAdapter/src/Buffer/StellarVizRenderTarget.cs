@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Base.Extensions;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.System;
 
@@ -200,8 +199,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
             // untouched.
             if (RenderRegionOffsets != (0, 0, 0, 0))
             {
-                width += RenderRegionOffsets.right + RenderRegionOffsets.left + 1;
-                height += RenderRegionOffsets.top + RenderRegionOffsets.bottom + 1;
+                width += RenderRegionOffsets.Right + RenderRegionOffsets.Left + 1;
+                height += RenderRegionOffsets.Top + RenderRegionOffsets.Bottom + 1;
                 width = Math.Max(0, width);
                 height = Math.Max(0, height);
             }
@@ -581,7 +580,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
             _renderGraphs.ForEach(renderGraph => { renderGraph.Value.ForEach(r => r.SetToonSteps((int)Math.Round(ToonDetailLevel))); });
         }
 
-        public (int top, int left, int right, int bottom) RenderRegionOffsets { get; private set; }
+        public (int Top, int Left, int Right, int Bottom) RenderRegionOffsets { get; private set; }
 
         void ContextPropertyChanged(object sender, PropertyChangedEventArgs e)
         {

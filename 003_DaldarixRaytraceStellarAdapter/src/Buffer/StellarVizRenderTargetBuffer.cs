@@ -24,7 +24,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
 
         private bool disposedValue;
         private int _height;
-        private nint[][][] _data;
+        private IntPtr[][][] _data;
         private int _layerCount;
 
         public int Width { get; private set; }

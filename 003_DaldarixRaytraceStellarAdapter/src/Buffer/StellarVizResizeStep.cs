@@ -1,4 +1,3 @@
-using Stellar;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
 {

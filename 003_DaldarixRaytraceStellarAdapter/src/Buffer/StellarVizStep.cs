@@ -1,4 +1,3 @@
-using Stellar.Engine;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
 {

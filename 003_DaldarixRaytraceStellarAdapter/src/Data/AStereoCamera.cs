@@ -1,7 +1,5 @@
 using Daldarix.Common.Base.Types;
 using Daldarix.Raytrace.Stellar.Adapter.Api;
-using Daldarix.Raytrace.Stellar.Adapter.Interfaces;
-using Stellar.Engine;
 using StellarInterop;
 using System;
 using System.Linq;

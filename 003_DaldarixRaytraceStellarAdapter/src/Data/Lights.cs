@@ -1,19 +1,15 @@
 using System;
 using Daldarix.Common.Base.Collections;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Base.Extensions;
-using Daldarix.Common.Base.Math;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Stellar.Adapter.Extensions;
 using Daldarix.Raytrace.Stellar.Adapter.Utilities;
-using Daldarix.Raytrace.Stellar.Helpers;
-using Daldarix.UDrive.Common.Raytrace.Extension;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Data;
 
-public interface IStellarVizLight : IStellarVizSceneItem
+public interface IStellarVizLight : IStellarVizSceneItem, IWorldTransformable
 {
 }
 

@@ -1,12 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
-using Daldarix.Common.Base.Math;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Stellar.Adapter.Utilities;
-using Daldarix.Raytrace.Stellar.Helpers;
-using Daldarix.UDrive.Common.Raytrace.Extension;
-using ITransform = Daldarix.Common.Base.Types.ITransform;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Data;
 

@@ -3,7 +3,6 @@ using Daldarix.Raytrace.Stellar.Adapter.Api;
 using Daldarix.Raytrace.Stellar.Adapter.Extensions;
 
 using Daldarix.Common.Base.Types;
-using Stellar.Engine;
 using Camera = Daldarix.Common.Interfaces.Raytrace.Data.Camera;
 using StellarInterop;
 

@@ -4,10 +4,8 @@ using Daldarix.Raytrace.Stellar.Adapter.Api;
 using Daldarix.Raytrace.Stellar.Adapter.Extensions;
 using System;
 using System.Collections.Generic;
-using Stellar.Engine;
 using StellarInterop;
 
-using Daldarix.Raytrace.Stellar.Adapter.Localization;
 using Material = Daldarix.Common.Interfaces.Raytrace.Data.Material;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Data

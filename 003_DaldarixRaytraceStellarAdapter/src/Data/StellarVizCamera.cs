@@ -3,15 +3,11 @@ using System.Collections.Generic;
 
 using Daldarix.Raytrace.Stellar.Adapter.Api;
 using Daldarix.Raytrace.Stellar.Adapter.Extensions;
-using Daldarix.Raytrace.Stellar.Adapter.Interfaces;
-using Daldarix.Raytrace.Stellar.Adapter.Observers;
 using Daldarix.Raytrace.Stellar.Adapter.Utilities;
 
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Raytrace.Data;
-using Daldarix.Raytrace.Stellar.Adapter.Localization;
-using Stellar.Engine;
 using StellarInterop;
 using Camera = Daldarix.Common.Interfaces.Raytrace.Data.Camera;
 using System.Linq;

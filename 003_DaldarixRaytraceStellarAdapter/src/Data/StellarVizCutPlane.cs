@@ -1,7 +1,6 @@
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.Raytrace.Data.Options;
+using static Daldarix.Common.Interfaces.Raytrace.Data.Options;
 
-using Daldarix.Raytrace.Stellar.Adapter.Localization;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Data
 {

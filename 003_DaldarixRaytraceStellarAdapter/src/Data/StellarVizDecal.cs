@@ -6,7 +6,6 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Stellar.Adapter.Api;
-using Daldarix.Raytrace.Stellar.Adapter.CommandData;
 using Daldarix.Raytrace.Stellar.Adapter.Utilities;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Data;

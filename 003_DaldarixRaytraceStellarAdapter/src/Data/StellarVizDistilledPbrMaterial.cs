@@ -1,14 +1,8 @@
 using System;
 using System.Linq;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Graphics.Evaluate.Shading;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.MaterialGraph;
-using Daldarix.Common.Graphics.MaterialGraph.Nodes;
-using Daldarix.Common.Graphics.MaterialSource;
-using Daldarix.Common.Interfaces.MemoryLeakDetection;
 using Daldarix.Common.Interfaces.Raytrace.Data;
-using Daldarix.LocalizationResources.Texts;
 using Daldarix.Raytrace.Stellar.Adapter.Api;
 using Daldarix.Raytrace.Stellar.Adapter.Utilities;
 

@@ -1,14 +1,8 @@
 using Daldarix.Common.Base.Collections;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Base.Extensions;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Graphics.Extension;
 using Daldarix.Common.Interfaces.Raytrace.Data;
-using Daldarix.Components._3D.Primitives.Extensions;
 using Daldarix.Raytrace.Stellar.Adapter.Utilities;
-using Daldarix.Raytrace.Stellar.Helpers;
-using Daldarix.UDrive.Common.Raytrace.Extension;
-using ITransform = Daldarix.Common.Base.Types.ITransform;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Data;
 

@@ -1,7 +1,6 @@
 using System;
 using Daldarix.Common.Base.Collections;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Interfaces.Visualization;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Data
 {

@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Stellar.Adapter.Utilities;
-using Stellar;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Data;
 

@@ -1,6 +1,5 @@
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Stellar.Adapter.Api;
-using Stellar.Engine;
 
 using Daldarix.Common.Base.Types;
 using Camera = Daldarix.Common.Interfaces.Raytrace.Data.Camera;

@@ -3,20 +3,13 @@ using System.Linq;
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Asset;
-using Daldarix.Common.Graphics.Camera;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.ThinFilm;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.Raytrace.Data.DsPbr;
-using Daldarix.Common.Interfaces.Raytrace.Debug;
-using Daldarix.Common.Interfaces.Raytrace.Events;
 using Daldarix.LocalizationResources;
 using Daldarix.Raytrace.Stellar.Adapter.Extensions;
-using Daldarix.Viz.UDrive.Drawing;
-using Daldarix.Viz.UDrive.Drawing.Drawables;
-using Daldarix.Viz.UDrive.Drawing.Instancing;
 using SharpDX.Direct3D11;
 using StellarEngine;
 
@@ -26,7 +19,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
     /// Maps each kind of design material onto one engine PBR material. Texture scale, offset, wrap
     /// and UV transforms are pushed onto the same handle afterwards.
     /// </summary>
-    public class StellarVizPbrMaterial : StellarVizMaterial
+    public partial class StellarVizPbrMaterial : StellarVizMaterial
     {
         public StellarVizPbrMaterial(string name, StellarVizScene scene, Daldarix.Common.Interfaces.Raytrace.Data.Material material)
             : base(name, scene, material)

@@ -4,7 +4,6 @@ using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Stellar.Adapter.Api;
-using Stellar.Engine;
 using StellarInterop;
 using Camera = Daldarix.Common.Interfaces.Raytrace.Data.Camera;
 

@@ -748,7 +748,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                 foundMaterial = matte
                     ? new StellarVizShadowCatcherMaterial(materialName, this, null,
                         matteShadowIntensity, matteReflectivity, matteRoughness)
-                    : StellarVizMaterial.CreateMaterial(materialName, _context);
+                    : StellarVizMaterial.CreateMaterial(materialName, _context, null);
                 Materials.AddMaterial(foundMaterial);
             }
 

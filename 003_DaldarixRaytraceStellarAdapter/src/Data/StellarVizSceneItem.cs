@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Daldarix.Common.Base.Disposable;
 using Daldarix.Common.Base.Types;
-using Daldarix.UDrive.Common.Raytrace.Extension;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Data;
 

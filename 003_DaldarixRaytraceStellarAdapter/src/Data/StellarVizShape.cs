@@ -258,16 +258,16 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                     var transformMatrix = StellarDecalUtils.CalculateUVTransformMatrix(projectionType, transform, true);
                     
                     ShapeMaterial?.UpdateTextureUVMatrix(TextureChannel.Diffuse, transformMatrix, true);
-                    ShapeMaterial?.UpdateTextureUVMatrix(TextureChannel.Color, transformMatrix, isDecal: true);
+                    ShapeMaterial?.UpdateTextureUVMatrix(TextureChannel.Color, transformMatrix, true);
                     ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Diffuse, transformMatrix, true);
-                    ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Color, transformMatrix, isDecal: true);
-                    ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Emission, transformMatrix, isDecal: true);
-                    ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Normal, transformMatrix, isDecal: true);
+                    ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Color, transformMatrix, true);
+                    ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Emission, transformMatrix, true);
+                    ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Normal, transformMatrix, true);
                     if (ShapeMaterial.Material?.UserMaterial is DsPbrMaterial dsPbrMaterial)
                     {
                         foreach (var materialParameter in dsPbrMaterial.MaterialParameterItemList)
                         {
-                            ShapeMaterial?.UpdateTextureUVMatrix(materialParameter.ParameterName, transformMatrix, isDecal: true);
+                            ShapeMaterial?.UpdateTextureUVMatrix(materialParameter.ParameterName, transformMatrix, true);
                         }
                     }
 
@@ -275,7 +275,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                     {
                         foreach (var materialParameter in hookedDsPbrMaterial.MaterialParameterItemList)
                         {
-                            ShapeMaterial?.UpdateBlendTextureUVMatrix(materialParameter.ParameterName, transformMatrix, isDecal: true);
+                            ShapeMaterial?.UpdateBlendTextureUVMatrix(materialParameter.ParameterName, transformMatrix, true);
                         }
                     }
                 }

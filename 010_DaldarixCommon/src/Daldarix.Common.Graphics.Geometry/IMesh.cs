@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Daldarix.Common.Base.Collections;
 using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Common.Graphics.Geometry
@@ -11,7 +12,7 @@ namespace Daldarix.Common.Graphics.Geometry
     {
         List<Float3> Vertices { get; }
 
-        List<Float3> Normals { get; }
+        ValueList<Float3> Normals { get; }
 
         List<TextureCoordinateChannel> TextureCoordinates { get; }
 

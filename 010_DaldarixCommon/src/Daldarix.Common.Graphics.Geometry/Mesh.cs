@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Daldarix.Common.Base.Collections;
 using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Common.Graphics.Geometry
@@ -10,7 +11,7 @@ namespace Daldarix.Common.Graphics.Geometry
     {
         public List<Float3> Vertices { get; } = new List<Float3>();
 
-        public List<Float3> Normals { get; } = new List<Float3>();
+        public ValueList<Float3> Normals { get; } = new ValueList<Float3>();
 
         public List<TextureCoordinateChannel> TextureCoordinates { get; } = new List<TextureCoordinateChannel>();
 

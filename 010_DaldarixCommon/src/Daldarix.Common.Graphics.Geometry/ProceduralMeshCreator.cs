@@ -119,7 +119,7 @@ namespace Daldarix.Common.Graphics.Geometry
         /// </summary>
         private static void BuildArc(Mesh mesh, TextureCoordinateChannel uvs, float radius, float startAngle, float endAngle)
         {
-            int steps = Math.Max(1, (int)Math.Ceiling(Segments * Math.Abs(endAngle - startAngle) / (2.0 * Math.PI)));
+            int steps = Math.Max(1, (int)Math.Round(Segments * Math.Abs(endAngle - startAngle) / (2.0 * Math.PI)));
             for (int i = 0; i <= steps; i++)
             {
                 float t = (float)i / steps;

@@ -1,0 +1,3 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Daldarix.Raytrace.Stellar.Adapter.Tests")]
