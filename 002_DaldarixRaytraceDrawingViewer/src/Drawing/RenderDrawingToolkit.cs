@@ -3,7 +3,6 @@ using Daldarix.Common.Asset.Direct3DWrapper;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.Raytrace.DrawInstructions.Drawing;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 
 

@@ -14,6 +14,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
     using System;
     using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
     using Color4 = Daldarix.Common.Base.Types.Color4;
+    using Format = SharpDX.DXGI.Format;
 
     /// <summary>
     /// Keeps one shader-visible copy of one canvas layer of a render target buffer. The texture is

@@ -6,7 +6,6 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.Common.Interfaces.Messages;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.System;

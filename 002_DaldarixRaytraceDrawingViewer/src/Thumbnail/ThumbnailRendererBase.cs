@@ -209,7 +209,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Thumbnail
 
             // Build the bitmap
             img = BitmapSource.Create(ThumbnailResolution, ThumbnailResolution, 72, 72,
-                PixelFormats.Bgra32, null, data, 4 * ThumbnailResolution);
+                System.Windows.Media.PixelFormats.Bgra32, null, data, 4 * ThumbnailResolution);
             img.Freeze();
             return img;
         }
