@@ -9,6 +9,7 @@ using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
 using Daldarix.Raytrace.Drawing.Viewer.View;
 using Daldarix.Raytrace.RendererApi.Mapper.Mappers;
 using Daldarix.Rendering.ApplicationLayer;
+using Daldarix.UDrive.Drawing.Manage;
 using LANLETRA.ProRender.Adapter;
 using Xunit;
 
@@ -28,7 +29,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Tests
 
         public RenderTargetsTests()
         {
-            var proRender = RprApi.HybridPro(new Daldarix.UDrive.Drawing.Manage.DeviceManager(), new SystemInfo());
+            var proRender = RprApi.HybridPro(new DeviceManager(), new SystemInfo());
             proRender.Initialize();
             proRender.Configure(new Configuration());
             api = new RendererApiProvider(proRender);

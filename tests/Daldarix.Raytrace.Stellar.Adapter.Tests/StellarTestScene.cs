@@ -12,6 +12,7 @@ using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Stellar.Adapter.Api;
 using Daldarix.Raytrace.Stellar.Adapter.Data;
 using Daldarix.Rendering.ApplicationLayer;
+using Daldarix.UDrive.Drawing.Manage;
 
 namespace Daldarix.Raytrace.Stellar.Adapter.Tests
 {

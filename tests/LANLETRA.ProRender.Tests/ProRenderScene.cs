@@ -11,6 +11,7 @@ using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Rendering.ApplicationLayer;
+using Daldarix.UDrive.Drawing.Manage;
 using LANLETRA.ProRender.Adapter;
 
 namespace LANLETRA.ProRender.Tests
