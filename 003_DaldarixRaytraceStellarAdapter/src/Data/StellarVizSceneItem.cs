@@ -20,15 +20,16 @@ public abstract class StellarVizSceneItem<T> : StellarVizItem<T>, IStellarVizSce
     protected override void Dispose(bool disposing)
     {
         if (Disposed) return;
-        // Disposing after the scene throws, because the engine handle belongs to that scene and
-        // releasing it then is not allowed.
-        if (StellarVizScene.IsDisposed)
-        {
-            throw new InvalidOperationException("Scene must outlive every Scene item object");
-        }
 
         if (disposing)
         {
+            // Disposing after the scene throws, because the engine handle belongs to that scene and
+            // releasing it then is not allowed. A finalizer releases nothing, so it does not check.
+            if (StellarVizScene.IsDisposed)
+            {
+                throw new InvalidOperationException("Scene must outlive every Scene item object");
+            }
+
             // The engine handle is released only on explicit disposal, never from a finalizer
             // path.
             Handle.Dispose();
