@@ -5,9 +5,9 @@ namespace NorvaTra
     static class Program
     {
         [STAThread]
-        static int Main()
+        static int Main(string[] args)
         {
-            return new NorvaTraApplication().Run();
+            return new NorvaTraApplication().Run(args);
         }
     }
 }

@@ -2,19 +2,23 @@ using System;
 using System.IO;
 using System.Linq;
 using Daldarix.Common.Base.Diagnostics;
+using Daldarix.Common.Base.Types.Interfaces;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Plugins;
+using Daldarix.Common.Interfaces.Raytrace.Drawing;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.PlugIns;
 using Daldarix.Licensing;
 using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.Rendering.ApplicationLayer.Contexts;
 
 namespace Daldarix.Rendering.ApplicationLayer
 {
     /// <summary>
     /// The start of a rendering product. <see cref="Run"/> creates the context manager and the product's
     /// bootstrap context, asks the licence service for a licence and hands the answer to the product
-    /// settings, loads the plug-ins and hands over to the WPF application.
+    /// settings, loads the plug-ins, creates the rendering layer from the user settings and hands over
+    /// to the WPF application, where the render driver starts.
     /// </summary>
     public abstract class MainApplication
     {
@@ -34,8 +38,10 @@ namespace Daldarix.Rendering.ApplicationLayer
         /// <summary>
         /// Runs the application.
         /// </summary>
+        /// <param name="args">The command line; "--settings &lt;file&gt;" names the user settings file
+        /// (by default <see cref="UserSettings.DefaultPath"/>).</param>
         /// <returns>The exit code.</returns>
-        public int Run()
+        public int Run(string[] args)
         {
             var contextManager = new ContextManager();
             var bootstrapContext = CreateBootstrapContext(contextManager);
@@ -52,10 +58,41 @@ namespace Daldarix.Rendering.ApplicationLayer
 
             LoadPlugins(bootstrapContext.Get<IPluginPathProvider>().PluginPath);
 
-            // The rendering layer is created here, once the licence and the plug-ins are in place: the
-            // renderer API named by the user settings, the viewport render targets over it, the render driver.
+            // The rendering layer, once the licence and the plug-ins are in place: the renderer API named by
+            // the user settings, the viewport render targets over it, the render driver.
+            var userSettingsPath = UserSettingsPath(args);
+            Logger.InfoFormat("User settings: {0}{1}", userSettingsPath, File.Exists(userSettingsPath) ? "" : " (not found: the defaults)");
+            var userSettings = UserSettings.Load(userSettingsPath);
+            var renderingContext = new RenderingContext(bootstrapContext, userSettings);
+            LogRenderingLayer(userSettings, renderingContext);
 
-            return HandOverToWpf();
+            try
+            {
+                return HandOverToWpf(renderingContext.RenderDriver);
+            }
+            finally
+            {
+                renderingContext.Shutdown();
+            }
+        }
+
+        private static string UserSettingsPath(string[] args)
+        {
+            var index = Array.IndexOf(args, "--settings");
+            return index >= 0 && index + 1 < args.Length ? args[index + 1] : UserSettings.DefaultPath;
+        }
+
+        private static void LogRenderingLayer(UserSettings userSettings, RenderingContext renderingContext)
+        {
+            var rendererApi = renderingContext.RendererApiManager.RendererApi;
+            Logger.InfoFormat("Render engine: {0} ({1}), initialised: {2}", userSettings.RenderEngine, rendererApi.GetType().FullName, rendererApi.IsInitialized);
+            foreach (var gpu in rendererApi.GetGpus())
+            {
+                Logger.InfoFormat("GPU {0}: {1}, {2}", gpu.Id, (gpu as GpuDevice)?.Name, rendererApi.IsGpuEnabled(gpu.Id) ? "enabled" : "disabled");
+            }
+            Logger.InfoFormat("CPU: {0} processors, {1}", rendererApi.GetCpuProcessorCount(), rendererApi.IsCpuEnabled() ? "enabled" : "disabled");
+            var target = renderingContext.RenderTargets.NormalModeTarget;
+            Logger.InfoFormat("Viewport target: {0} x {1}", target.Width, target.Height);
         }
 
         private static void LogFeatures(IProductSettings productSettings)
@@ -89,11 +126,11 @@ namespace Daldarix.Rendering.ApplicationLayer
                 Logger.InfoFormat("Plug-in: {0} ({1})", plugin.FriendlyName, plugin.Type.FullName);
         }
 
-        private static int HandOverToWpf()
+        private static int HandOverToWpf(IRenderDriver renderDriver)
         {
             try
             {
-                return WpfApplicationHandOver.Run();
+                return WpfApplicationHandOver.Run(renderDriver);
             }
             catch (FileNotFoundException ex)
             {

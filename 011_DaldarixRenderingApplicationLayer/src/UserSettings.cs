@@ -32,6 +32,8 @@ namespace Daldarix.Rendering.ApplicationLayer
         private int _upscalingMode;
         private bool _denoiserEnabled;
         private int _denoiserPassCount = 10;
+        private int _fastRenderingSampleCount = 100000;
+        private int _accurateRenderingSampleCount = 100000;
         private long _minimumGraphicsMemoryForDenoiser = 4L << 30;
         private bool _fastModeAutoCameraMotionBlur;
         private string _clusterAddress = "localhost";
@@ -179,6 +181,17 @@ namespace Daldarix.Rendering.ApplicationLayer
         public bool DenoiserEnabled { get => _denoiserEnabled; set => Set(ref _denoiserEnabled, value); }
 
         public int DenoiserPassCount { get => _denoiserPassCount; set => Set(ref _denoiserPassCount, value); }
+
+        /// <summary>
+        /// The samples after which the viewport stops rendering in Fast mode (the render driver
+        /// follows its changes); by default the renderers' own limit.
+        /// </summary>
+        public int FastRenderingSampleCount { get => _fastRenderingSampleCount; set => Set(ref _fastRenderingSampleCount, value); }
+
+        /// <summary>
+        /// The samples after which the viewport stops rendering in the other modes.
+        /// </summary>
+        public int AccurateRenderingSampleCount { get => _accurateRenderingSampleCount; set => Set(ref _accurateRenderingSampleCount, value); }
 
         public long MinimumGraphicsMemoryForDenoiser { get => _minimumGraphicsMemoryForDenoiser; set => Set(ref _minimumGraphicsMemoryForDenoiser, value); }
 

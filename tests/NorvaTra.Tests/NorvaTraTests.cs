@@ -15,25 +15,54 @@ namespace NorvaTra.Tests
         [Fact]
         public void StartRunsWithTheRefusedLicenceUpToTheWpfHandOver()
         {
+            // No settings file: the default engine, Stellar.
+            var log = RunStart("--settings", Path.Combine(MissingFolder, "UserSettings.txt"));
+
+            Assert.Contains("application b6263ca6-a89d-4bb1-afa4-6f679db87e3b", log);
+            Assert.Contains("refused a licence", log);
+            Assert.Contains("Flavour: none; features on: none", log);
+            Assert.Contains("plug-in(s) loaded from " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins"), log);
+            Assert.Contains("Render engine: Stellar (Daldarix.Raytrace.Stellar.Adapter.Api.StellarVizApi), initialised: True", log);
+            Assert.Contains("PresentationFramework", log);
+        }
+
+        [Fact]
+        public void SettingsFileChoosesTheRenderEngineOfTheStart()
+        {
+            var settings = Path.GetTempFileName();
+            File.WriteAllText(settings, "RenderEngine = ProRender\n");
+            try
+            {
+                var log = RunStart("--settings", settings);
+
+                Assert.Contains("Render engine: ProRender (LANLETRA.ProRender.Adapter.HybridPro.HybridProApi), initialised: True", log);
+                Assert.Matches(@"GPU \d+: Stand-in GPU, enabled", log);
+                // The rendering layer stands before the hand-over.
+                Assert.InRange(log.IndexOf("Viewport target: 960 x 540"), 0, log.IndexOf("PresentationFramework"));
+            }
+            finally
+            {
+                File.Delete(settings);
+            }
+        }
+
+        /// <summary>
+        /// Runs the program's start, which ends at the WPF hand-over under Mono, and answers its log.
+        /// </summary>
+        private static string RunStart(params string[] args)
+        {
             var log = new StringWriter();
             var error = Console.Error;
             Console.SetError(log);
-            int exitCode;
             try
             {
-                exitCode = (int)typeof(NorvaTraProductSettings).Assembly.EntryPoint.Invoke(null, null);
+                Assert.Equal(1, (int)typeof(NorvaTraProductSettings).Assembly.EntryPoint.Invoke(null, new object[] { args }));
             }
             finally
             {
                 Console.SetError(error);
             }
-
-            Assert.Equal(1, exitCode);
-            Assert.Contains("application b6263ca6-a89d-4bb1-afa4-6f679db87e3b", log.ToString());
-            Assert.Contains("refused a licence", log.ToString());
-            Assert.Contains("Flavour: none; features on: none", log.ToString());
-            Assert.Contains("plug-in(s) loaded from " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins"), log.ToString());
-            Assert.Contains("PresentationFramework", log.ToString());
+            return log.ToString();
         }
 
         [Fact]

@@ -1,12 +1,17 @@
 namespace Daldarix.UDrive.Drawing.Interfaces
 {
     /// <summary>
-    /// Why a frame was queued; some draw controllers redraw an unchanged image only for these.
+    /// Why a frame was queued; for every reason but Normal a draw controller redraws even an unchanged image.
     /// </summary>
     public enum QueueFrameType
     {
         InitialDraw,
         SelectionChanged,
-        SelectionChangedWithVisibleObjects
+        SelectionChangedWithVisibleObjects,
+
+        /// <summary>
+        /// A new frame may be there to show.
+        /// </summary>
+        Normal
     }
 }
