@@ -8,7 +8,7 @@ namespace Daldarix.Licensing
     /// <summary>
     /// The licence service. There is no licence server to grant a licence, so every request is refused.
     /// </summary>
-    public class LicenseService : ILicenseService
+    public class LicenseService
     {
         public ILicense RequestLicense(Guid applicationGuid)
         {

@@ -7,8 +7,5 @@ namespace Microsoft.Practices.ObjectBuilder
     /// </summary>
     public interface IBuilderAware
     {
-        void OnBuiltUp(string id);
-
-        void OnTearingDown();
     }
 }

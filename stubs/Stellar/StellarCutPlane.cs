@@ -11,14 +11,10 @@ namespace StellarInterop
     {
         internal StellarCutPlane(StellarScene scene, int id, Float3 origin, Float3 normal) : base(scene)
         {
-            Id = id;
-            Origin = origin;
             Normal = normal;
             Enabled = true;
         }
 
-        public int Id { get; }
-        public Float3 Origin { get; }
         public Float3 Normal { get; }
         public bool Enabled { get; internal set; }
     }

@@ -91,10 +91,8 @@ namespace Daldarix.Raytrace.Stellar
 
         internal StellarShape(StellarScene scene, StellarMesh mesh) : base(scene)
         {
-            Mesh = mesh;
         }
 
-        public StellarMesh Mesh { get; }
         public StellarMaterial Material { get; private set; }
         public StellarMaterial FillingMaterial { get; private set; }
         public bool Visible { get; private set; } = true;

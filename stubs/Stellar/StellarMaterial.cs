@@ -227,10 +227,7 @@ namespace Daldarix.Raytrace.Stellar
     {
         internal StellarPBRMaterial(int majorVersion) : base(StellarMaterialType.Pbr)
         {
-            MajorVersion = majorVersion;
         }
-
-        public int MajorVersion { get; }
 
         public void SetAlbedo(StellarSpectrumParam albedo) => SetParam("albedo", albedo);
 

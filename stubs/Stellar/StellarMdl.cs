@@ -21,13 +21,11 @@ namespace Daldarix.Raytrace.Stellar
         public StellarMdlParameter(string name, string type, object defaultValue, bool uniform)
         {
             Name = name;
-            Type = type;
             DefaultValue = defaultValue;
             IsUniform = uniform;
         }
 
         public string Name { get; }
-        public string Type { get; }
         public object DefaultValue { get; }
         public bool IsUniform { get; }
     }

@@ -196,10 +196,8 @@ namespace Daldarix.Raytrace.Stellar
     {
         internal StellarFragmentSource(StellarStepType type, StellarRenderTechnique technique) : base(type)
         {
-            Technique = technique;
         }
 
-        public StellarRenderTechnique Technique { get; }
         public StellarFragmentProperty Property { get; internal set; }
         public StellarDistanceMode DistanceMode { get; internal set; }
         public bool OpaqueOnly { get; internal set; }

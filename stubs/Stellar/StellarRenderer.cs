@@ -61,9 +61,6 @@ namespace Daldarix.Raytrace.Stellar
     {
         public unsafe StellarRenderer(StellarDeviceConfig deviceConfig, bool realtime)
         {
-            DeviceType = deviceConfig.Type;
-            ThreadCount = deviceConfig.ThreadCount;
-            ForceOptix = deviceConfig.ForceOptix;
             GpuIds = new int[deviceConfig.GpuCount];
             for (var i = 0; i < deviceConfig.GpuCount; i++)
             {
@@ -73,9 +70,6 @@ namespace Daldarix.Raytrace.Stellar
             Realtime = realtime;
         }
 
-        public StellarDeviceType DeviceType { get; }
-        public int ThreadCount { get; }
-        public bool ForceOptix { get; }
         public int[] GpuIds { get; }
         public bool Realtime { get; }
         public bool Disposed { get; private set; }
@@ -98,12 +92,10 @@ namespace Daldarix.Raytrace.Stellar
         {
             Address = address;
             Port = port;
-            GpuRender = gpuRender;
         }
 
         public string Address { get; }
         public int Port { get; }
-        public bool GpuRender { get; }
 
         public bool IsConnected => _client?.Connected == true;
 

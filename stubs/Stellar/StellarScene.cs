@@ -17,11 +17,9 @@ namespace Daldarix.Raytrace.Stellar
         public StellarScene(StellarRenderFlags renderFlags, StellarRenderConfigOptions options)
         {
             RenderFlags = renderFlags;
-            Options = options;
         }
 
         public StellarRenderFlags RenderFlags { get; }
-        public StellarRenderConfigOptions Options { get; }
         public float RayEpsilon { get; private set; } = 0.0001f;
         public bool Disposed { get; private set; }
 

@@ -11,10 +11,7 @@ namespace Daldarix.Raytrace.Stellar
 
         protected StellarSceneObject(StellarScene scene)
         {
-            Scene = scene;
         }
-
-        public StellarScene Scene { get; }
 
         public bool Disposed { get; private set; }
 
@@ -22,8 +19,6 @@ namespace Daldarix.Raytrace.Stellar
         /// The last transform set, 16 floats row by row; identity until one is set.
         /// </summary>
         public float[] TransformMatrix { get; private set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
-
-        public IReadOnlyList<float[]> Keyframes => _keyframes;
 
         public float KeyframeTimeStart { get; private set; }
         public float KeyframeTimeEnd { get; private set; }

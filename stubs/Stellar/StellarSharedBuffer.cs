@@ -28,7 +28,6 @@ namespace Daldarix.Raytrace.Stellar
             Height = height;
             Channels = channels;
             Format = format;
-            IsGpu = gpu;
             _pixels = new byte[width * height * channels * BytesPerChannel(format)];
         }
 
@@ -45,7 +44,6 @@ namespace Daldarix.Raytrace.Stellar
         public int Height { get; }
         public int Channels { get; }
         public StellarBufferFormat Format { get; }
-        public bool IsGpu { get; }
         public bool Disposed { get; private set; }
 
         /// <summary>

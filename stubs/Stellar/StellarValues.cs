@@ -50,16 +50,7 @@ namespace Daldarix.Raytrace.Stellar
     {
         public StellarFloat4(float x, float y, float z, float w)
         {
-            X = x;
-            Y = y;
-            Z = z;
-            W = w;
         }
-
-        public float X { get; }
-        public float Y { get; }
-        public float Z { get; }
-        public float W { get; }
 
         public void Dispose()
         {

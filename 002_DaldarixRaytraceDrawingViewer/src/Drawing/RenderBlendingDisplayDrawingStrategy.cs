@@ -21,46 +21,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
                                                     object postProcessingPassGenerator, object cutPlaneUser,
                                                     object cutPlaneVisualizer)
         {
-            DocumentContextProvider = documentContextProvider;
-            SceneUser = sceneUser;
-            LightUser = lightUser;
-            ModelVisualization = modelVisualization;
-            ModelSceneIDMapping = modelSceneIDMapping;
-            ModelGroundShadowIDMapping = modelGroundShadowIDMapping;
-            ToolKit = toolKit;
-            LightVisualization = lightVisualization;
-            CameraUser = cameraUser;
-            GlobalDrawingSettings = globalDrawingSettings;
-            CameraVisualization = cameraVisualization;
-            BackgroundUser = backgroundUser;
-            RenderDrawingToolkit = renderDrawingToolkit;
-            DecalUser = decalUser;
-            AnimationVisualizer = animationVisualizer;
-            PhysicsPathVisualizer = physicsPathVisualizer;
-            PostProcessingPassGenerator = postProcessingPassGenerator;
-            CutPlaneUser = cutPlaneUser;
-            CutPlaneVisualizer = cutPlaneVisualizer;
         }
-
-        public object DocumentContextProvider { get; }
-        public object SceneUser { get; }
-        public object LightUser { get; }
-        public object ModelVisualization { get; }
-        public object ModelSceneIDMapping { get; }
-        public object ModelGroundShadowIDMapping { get; }
-        public object ToolKit { get; }
-        public object LightVisualization { get; }
-        public object CameraUser { get; }
-        public IGlobalDrawingSettings GlobalDrawingSettings { get; }
-        public object CameraVisualization { get; }
-        public object BackgroundUser { get; }
-        public IRenderDrawingToolkit RenderDrawingToolkit { get; }
-        public object DecalUser { get; }
-        public object AnimationVisualizer { get; }
-        public object PhysicsPathVisualizer { get; }
-        public object PostProcessingPassGenerator { get; }
-        public object CutPlaneUser { get; }
-        public object CutPlaneVisualizer { get; }
 
         public IRenderTargets RenderTargets { get; private set; }
 

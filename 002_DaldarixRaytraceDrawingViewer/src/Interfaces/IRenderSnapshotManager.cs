@@ -1,7 +1,3 @@
-using System.Windows;
-using System.Windows.Media.Imaging;
-using Daldarix.Common.Interfaces.Progress;
-
 namespace Daldarix.Raytrace.Drawing.Viewer.Interfaces
 {
     /// <summary>
@@ -9,10 +5,5 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Interfaces
     /// </summary>
     public interface IRenderSnapshotManager
     {
-        BitmapImage CompositedSnapshot(IProgressState progressState);
-
-        BitmapImage Snapshot(IProgressState progressState);
-
-        BitmapImage DrawingSnapshot(IProgressState progressState, Size resolution);
     }
 }

@@ -1,6 +1,3 @@
-using System.Windows.Media.Imaging;
-using Daldarix.Common.DataModel.DataModels;
-
 namespace Daldarix.Raytrace.Drawing.Viewer.Interfaces
 {
     /// <summary>
@@ -8,13 +5,5 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Interfaces
     /// </summary>
     public interface IThumbnailRenderer
     {
-        /// <summary>
-        /// Null when the item is not of the renderer's kind or no renderer is ready.
-        /// </summary>
-        BitmapSource RenderThumbnail(IBaseDataModel dataModel, bool allowMapperCreation);
-
-        void ConstructScene();
-
-        void Shutdown();
     }
 }

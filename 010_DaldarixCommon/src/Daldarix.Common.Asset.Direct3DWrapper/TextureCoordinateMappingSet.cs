@@ -16,11 +16,6 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
             this.owner = owner;
         }
 
-        public IReadOnlyList<TextureCoordinateMapping> Mappings
-        {
-            get { return mappings; }
-        }
-
         /// <summary>
         /// Sets every texture coordinate channel of the mesh from the mapping; replaceExisting
         /// drops the mappings added before.

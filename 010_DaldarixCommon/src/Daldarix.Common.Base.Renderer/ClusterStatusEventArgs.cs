@@ -9,9 +9,6 @@ namespace Daldarix.Common.Base.Renderer
     {
         public ClusterStatusEventArgs(RendererErrorCodeEnum errorCode)
         {
-            ErrorCode = errorCode;
         }
-
-        public RendererErrorCodeEnum ErrorCode { get; }
     }
 }

@@ -87,12 +87,6 @@ namespace Daldarix.Common.Base.Renderer
             Finished
         }
 
-        public RenderProgressEventArgs(ProgressEnum kind, double value)
-        {
-            Kind = kind;
-            Value = value;
-        }
-
         public ProgressEnum Kind { get; }
 
         /// <summary>

@@ -10,11 +10,6 @@ namespace Daldarix.Common.DataModel.Asset
     {
         private readonly string assetStorePath;
 
-        public ProjectAssetAccessor(string assetStorePath)
-        {
-            this.assetStorePath = assetStorePath;
-        }
-
         public string GetAssetStorePath()
         {
             return assetStorePath;

@@ -11,9 +11,6 @@ namespace Daldarix.Common.DataModel.Project
         public DataModelPropertyChangedEventArgs(IBaseDataModel dataModel, string propertyName)
             : base(propertyName)
         {
-            DataModel = dataModel;
         }
-
-        public IBaseDataModel DataModel { get; }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Daldarix.Common.DataModel.DataModels;
 
 namespace Daldarix.Common.DataModel.Project
 {
@@ -8,11 +7,5 @@ namespace Daldarix.Common.DataModel.Project
     /// </summary>
     public class ReferenceRemovedEventArgs : EventArgs
     {
-        public ReferenceRemovedEventArgs(IBaseDataModel referent)
-        {
-            Referent = referent;
-        }
-
-        public IBaseDataModel Referent { get; }
     }
 }

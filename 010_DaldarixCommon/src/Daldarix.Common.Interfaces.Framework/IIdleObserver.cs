@@ -5,6 +5,5 @@ namespace Daldarix.Common.Interfaces.Framework
     /// </summary>
     public interface IIdleObserver
     {
-        void OnIdle();
     }
 }

@@ -9,17 +9,6 @@ namespace Daldarix.Common.Interfaces.Progress
     {
         private readonly List<ProgressState> jobs = new List<ProgressState>();
 
-        public IReadOnlyList<ProgressState> Jobs
-        {
-            get
-            {
-                lock (jobs)
-                {
-                    return jobs.ToArray();
-                }
-            }
-        }
-
         public IProgressState CreateJob(string description, ProgressCategories category)
         {
             var job = new ProgressState(description, category, this);

@@ -10,13 +10,7 @@ namespace Daldarix.Common.Interfaces.Progress
     {
         public ProgressTask(float weight, string description)
         {
-            Weight = weight;
-            Description = description;
         }
-
-        public float Weight { get; }
-
-        public string Description { get; }
 
         public float Progress { get; private set; }
 

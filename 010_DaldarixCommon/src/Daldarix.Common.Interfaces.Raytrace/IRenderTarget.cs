@@ -14,8 +14,6 @@ namespace Daldarix.Common.Interfaces.Raytrace
 
         int Height { get; }
 
-        int CanvasCount { get; }
-
         bool IsHdr { get; }
 
         int GetBytesPerComponent(int canvasIndex);
@@ -23,8 +21,6 @@ namespace Daldarix.Common.Interfaces.Raytrace
         int GetComponentsPerPixel(int canvasIndex);
 
         PixelFormats GetPixelFormat(int canvasIndex);
-
-        int GetLayerCount(int canvasIndex);
 
         /// <summary>
         /// The pixels in system memory; IntPtr.Zero when there are none.
@@ -98,10 +94,6 @@ namespace Daldarix.Common.Interfaces.Raytrace
         void SetSize(int width, int height);
 
         void UpdateDenoiserEnabled();
-
-        void UpdateToon(bool enabled, RenderLayers baseCanvas, Color3F edgeColor, float detailLevel);
-
-        void DisposeTarget();
     }
 
     /// <summary>

@@ -10,8 +10,6 @@ namespace Daldarix.Common.Interfaces.Raytrace
     /// </summary>
     public interface IRenderer : IDisposable
     {
-        string Name { get; }
-
         bool IsRendering { get; }
 
         RendererStatus Status { get; }
@@ -22,11 +20,6 @@ namespace Daldarix.Common.Interfaces.Raytrace
         int Iterations { get; }
 
         int RenderUpdateCount { get; }
-
-        /// <summary>
-        /// The target of the render in progress or last done.
-        /// </summary>
-        IRenderTarget GetRenderTarget { get; }
 
         RendererException LastError { get; }
 

@@ -17,11 +17,6 @@ namespace Daldarix.Exchange.Scene
             _value = value;
         }
 
-        public string Value
-        {
-            get { return _value; }
-        }
-
         public bool Equals(SceneNodeId other)
         {
             return string.Equals(_value, other._value, StringComparison.Ordinal);

@@ -13,15 +13,6 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
         public event EventHandler InvocationAdded;
 
-        public void Add(Action invocation)
-        {
-            lock (invocations)
-            {
-                invocations.Add(invocation);
-            }
-            InvocationAdded?.Invoke(this, EventArgs.Empty);
-        }
-
         public void ExecuteInvocations()
         {
             Action[] batch;

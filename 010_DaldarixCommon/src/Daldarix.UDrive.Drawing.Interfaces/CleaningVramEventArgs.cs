@@ -7,12 +7,6 @@ namespace Daldarix.UDrive.Drawing.Interfaces
     /// </summary>
     public class CleaningVramEventArgs : EventArgs
     {
-        public CleaningVramEventArgs(bool cleanSwapChains, bool cleanRenderTargetData)
-        {
-            CleanSwapChains = cleanSwapChains;
-            CleanRenderTargetData = cleanRenderTargetData;
-        }
-
         public bool CleanSwapChains { get; }
 
         public bool CleanRenderTargetData { get; }

@@ -20,10 +20,5 @@ namespace Daldarix.UDrive.Drawing.Interfaces
         event EventHandler DeviceDisposingEvent;
 
         event EventHandler<CleaningVramEventArgs> CleaningVram;
-
-        /// <summary>
-        /// The device's helper of the given type (for example SurfaceToBitmap).
-        /// </summary>
-        T Get<T>();
     }
 }

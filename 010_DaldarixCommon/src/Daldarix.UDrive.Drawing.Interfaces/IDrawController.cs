@@ -7,10 +7,6 @@ namespace Daldarix.UDrive.Drawing.Interfaces
     /// </summary>
     public interface IDrawController
     {
-        IDrawControl DrawControl { get; }
-
-        void SetControlTarget(IDrawControl target);
-
         void DoDrawing(QueueFrameType queuedFrameType, int framecount, bool doPresent, IProgressState progressState);
 
         void DoDrawingPresentation();

@@ -5,8 +5,5 @@ namespace Daldarix.UDrive.Drawing.Interfaces
     /// </summary>
     public interface IDrawingStrategy
     {
-        QueueFrameType FrameType { get; set; }
-
-        bool EnableStereoVisualization { get; set; }
     }
 }

@@ -1,5 +1,3 @@
-using Daldarix.Common.Base.Types;
-
 namespace Daldarix.UDrive.Drawing.Interfaces
 {
     /// <summary>
@@ -7,14 +5,5 @@ namespace Daldarix.UDrive.Drawing.Interfaces
     /// </summary>
     public interface ITextureUsage
     {
-        TextureOperations TextureOperations { get; }
-
-        TextureSettings TextureSettings { get; }
-
-        bool IsUsableTexture();
-
-        void BuildTexture(IDeviceContext deviceContext);
-
-        void ActivateTexture(IDeviceContext deviceContext, int textureslot, int samplerslot);
     }
 }

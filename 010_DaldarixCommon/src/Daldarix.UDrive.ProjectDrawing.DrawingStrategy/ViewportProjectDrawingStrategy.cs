@@ -15,41 +15,6 @@ namespace Daldarix.UDrive.ProjectDrawing.DrawingStrategy
                                               object modelSceneIDMapping, object modelGroundShadowIDMapping,
                                               object physicsPathVisualizer, object cutPlaneVisualizer, object cutPlaneUser)
         {
-            DocumentContextProvider = documentContextProvider;
-            CameraVisualization = cameraVisualization;
-            CameraUser = cameraUser;
-            GlobalDrawingSettings = globalDrawingSettings;
-            LightUser = lightUser;
-            SceneUser = sceneUser;
-            DecalUser = decalUser;
-            DropTargetVisualizer = dropTargetVisualizer;
-            ModelVisualization = modelVisualization;
-            LightVisualization = lightVisualization;
-            AnimationVisualizer = animationVisualizer;
-            ToolKit = toolKit;
-            ModelSceneIDMapping = modelSceneIDMapping;
-            ModelGroundShadowIDMapping = modelGroundShadowIDMapping;
-            PhysicsPathVisualizer = physicsPathVisualizer;
-            CutPlaneVisualizer = cutPlaneVisualizer;
-            CutPlaneUser = cutPlaneUser;
         }
-
-        public object DocumentContextProvider { get; }
-        public object CameraVisualization { get; }
-        public object CameraUser { get; }
-        public IGlobalDrawingSettings GlobalDrawingSettings { get; }
-        public object LightUser { get; }
-        public object SceneUser { get; }
-        public object DecalUser { get; }
-        public object DropTargetVisualizer { get; }
-        public object ModelVisualization { get; }
-        public object LightVisualization { get; }
-        public object AnimationVisualizer { get; }
-        public object ToolKit { get; }
-        public object ModelSceneIDMapping { get; }
-        public object ModelGroundShadowIDMapping { get; }
-        public object PhysicsPathVisualizer { get; }
-        public object CutPlaneVisualizer { get; }
-        public object CutPlaneUser { get; }
     }
 }
