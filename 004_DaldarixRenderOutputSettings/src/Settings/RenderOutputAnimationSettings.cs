@@ -59,13 +59,6 @@ namespace Daldarix.RenderOutputSettings.Settings
         }
 
         /// <summary>
-        /// There are no child elements to write; the caller writes the wrapper element.
-        /// </summary>
-        public override void WriteXml(XmlWriter writer)
-        {
-        }
-
-        /// <summary>
         /// Any other settings type compares unequal.
         /// </summary>
         public override bool Compare(IRenderOutputSettingsBase settingObject)

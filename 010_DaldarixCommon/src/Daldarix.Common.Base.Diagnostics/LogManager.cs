@@ -15,15 +15,23 @@ namespace Daldarix.Common.Base.Diagnostics
     {
         private static readonly object WriteLock = new object();
         private static string _appNameOverride;
+        private static string _logFilePath;
 
         /// <summary>
-        /// The application name that names the log file; by default the entry assembly's name. It is read
-        /// at each write, so loggers created before it was set follow it too.
+        /// The application name that names the log file; by default the entry assembly's name. Loggers
+        /// created before it was set follow it too.
         /// </summary>
         public static string AppNameOverride
         {
             get { return _appNameOverride; }
-            set { _appNameOverride = value; }
+            set
+            {
+                lock (WriteLock)
+                {
+                    _appNameOverride = value;
+                    _logFilePath = null;
+                }
+            }
         }
 
         /// <summary>
@@ -35,11 +43,11 @@ namespace Daldarix.Common.Base.Diagnostics
         }
 
         /// <summary>
-        /// The file the next line goes to.
+        /// The file the lines go to, worked out (and its folder created) once per application name.
         /// </summary>
-        public static string LogFilePath
+        private static string LogFilePath()
         {
-            get
+            if (_logFilePath == null)
             {
                 var name = _appNameOverride;
                 if (string.IsNullOrEmpty(name))
@@ -49,8 +57,10 @@ namespace Daldarix.Common.Base.Diagnostics
                 }
                 foreach (var c in Path.GetInvalidFileNameChars())
                     name = name.Replace(c, '_');
-                return Path.Combine(LogFolder, name + ".log");
+                Directory.CreateDirectory(LogFolder);
+                _logFilePath = Path.Combine(LogFolder, name + ".log");
             }
+            return _logFilePath;
         }
 
         /// <summary>
@@ -80,8 +90,7 @@ namespace Daldarix.Common.Base.Diagnostics
                 Console.Error.WriteLine(line);
                 try
                 {
-                    Directory.CreateDirectory(LogFolder);
-                    File.AppendAllText(LogFilePath, line + Environment.NewLine);
+                    File.AppendAllText(LogFilePath(), line + Environment.NewLine);
                 }
                 catch (IOException)
                 {
