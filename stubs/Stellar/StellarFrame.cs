@@ -1,5 +1,6 @@
 // Stand-in for the Stellar engine binding: one frame being rendered, and the plain image it shows (the
 // backplate, the camera's background colour or the environment; nothing else is traced).
+using System;
 using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Raytrace.Stellar
@@ -71,23 +72,38 @@ namespace Daldarix.Raytrace.Stellar
             return (float[])image.Clone();
         }
 
+        /// <summary>
+        /// Draws the part of the backplate that lies under the rendered region of the frame.
+        /// </summary>
         private void DrawBackplate(float[] image, StellarCamera camera)
         {
             var texture = camera.Backplate;
             var pixels = texture.ToLinear();
             var (x0, x1, y0, y1) = camera.BackplateRegion;
-            int left = (int)(x0 * Width), right = (int)(x1 * Width), top = (int)(y0 * Height), bottom = (int)(y1 * Height);
-            if (right <= left || bottom <= top || texture.Width() == 0 || texture.Height() == 0)
+            var region = Config.RenderRegion;
+            if (x1 <= x0 || y1 <= y0 || texture.Width() == 0 || texture.Height() == 0)
             {
                 return;
             }
 
-            for (var y = top; y < bottom; y++)
+            for (var y = 0; y < Height; y++)
             {
-                var sy = (y - top) * texture.Height() / (bottom - top);
-                for (var x = left; x < right; x++)
+                var fy = region.Y + (y + 0.5f) / Height * region.Height;
+                if (fy < y0 || fy >= y1)
                 {
-                    var sx = (x - left) * texture.Width() / (right - left);
+                    continue;
+                }
+
+                var sy = Math.Min((int)((fy - y0) / (y1 - y0) * texture.Height()), texture.Height() - 1);
+                for (var x = 0; x < Width; x++)
+                {
+                    var fx = region.X + (x + 0.5f) / Width * region.Width;
+                    if (fx < x0 || fx >= x1)
+                    {
+                        continue;
+                    }
+
+                    var sx = Math.Min((int)((fx - x0) / (x1 - x0) * texture.Width()), texture.Width() - 1);
                     var source = (sy * texture.Width() + sx) * 4;
                     var target = (y * Width + x) * 4;
                     for (var c = 0; c < 3; c++)

@@ -155,7 +155,7 @@ namespace Daldarix.Raytrace.Stellar
 
         internal override float[] Evaluate(StellarFrame frame)
         {
-            return frame.Bindings.InputBuffer(this)?.ReadLinear(frame.Width, frame.Height) ?? base.Evaluate(frame);
+            return frame.Bindings.InputBuffer(this)?.ReadLinear(frame.Width, frame.Height, frame.Config?.RenderRegion ?? (0f, 0f, 1f, 1f)) ?? base.Evaluate(frame);
         }
     }
 

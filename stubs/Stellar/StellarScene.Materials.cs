@@ -145,7 +145,8 @@ namespace Daldarix.Raytrace.Stellar
         /// <summary>
         /// Maps the material's parameters by name onto the PBR fields: a colour named like a colour,
         /// tint or albedo gives the albedo (else the first colour), names with "rough" and "metal" the
-        /// roughness and metallic values; other fields keep the PBR defaults.
+        /// roughness and metallic values, "ior" the index of refraction; other fields keep the PBR
+        /// defaults.
         /// </summary>
         private StellarPBRMaterial Distill(List<StellarMdlParameter> parameters)
         {
@@ -166,7 +167,7 @@ namespace Daldarix.Raytrace.Stellar
             pbr.SetMetallic(CreateFloatParam(Number("metal", 0f)));
             pbr.SetTransparency(CreateFloatParam(0f));
             pbr.SetCoating(CreateFloatParam(0f), CreateFloatParam(0f), CreateNormalSampler());
-            pbr.SetIOR(1.5f);
+            pbr.SetIOR(Number("ior", 1.5f));
             pbr.MakeVolume();
             pbr.SetParam("normal", CreateNormalSampler());
             return pbr;

@@ -153,19 +153,19 @@ namespace Daldarix.Raytrace.Stellar
         }
 
         /// <summary>
-        /// The pixels as linear RGBA floats at the given size (nearest sample); missing channels read
-        /// as 0, a missing alpha as 1.
+        /// The part of the pixels under the region (fractions of the frame) as linear RGBA floats at
+        /// the given size (nearest sample); missing channels read as 0, a missing alpha as 1.
         /// </summary>
-        internal float[] ReadLinear(int width, int height)
+        internal float[] ReadLinear(int width, int height, (float X, float Y, float Width, float Height) region)
         {
             var size = BytesPerChannel(Format);
             var result = new float[width * height * 4];
             for (var y = 0; y < height; y++)
             {
-                var sy = y * Height / Math.Max(1, height);
+                var sy = Math.Min(Height - 1, (int)((region.Y + (double)y * region.Height / Math.Max(1, height)) * Height));
                 for (var x = 0; x < width; x++)
                 {
-                    var sx = x * Width / Math.Max(1, width);
+                    var sx = Math.Min(Width - 1, (int)((region.X + (double)x * region.Width / Math.Max(1, width)) * Width));
                     for (var c = 0; c < 4; c++)
                     {
                         float value;

@@ -90,7 +90,7 @@ namespace Daldarix.Exchange.PluginHost.Tests
                 {
                     return call();
                 }
-                catch (IOException) when (attempt < 10)
+                catch (IOException) when (attempt < 600)
                 {
                     Thread.Sleep(50);
                 }

@@ -64,6 +64,8 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Tests
         public void SetMultiCanvases(RenderLayers renderLayers) { }
         public void SetSize(int width, int height) { Width = width; Height = height; }
         public void UpdateDenoiserEnabled() { }
+        public void UpdateToon(bool enabled, RenderLayers baseCanvas, Color3F edgeColor, float detailLevel) { }
+        public void DisposeTarget() { }
         public void Dispose() { }
     }
 

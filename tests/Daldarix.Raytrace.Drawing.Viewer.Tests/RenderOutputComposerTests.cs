@@ -132,6 +132,12 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Tests
             Assert.Equal(new float[] { 202, 100, 12, 255 }, Pixels.At(image, 2, 1));
             Assert.Equal(new float[] { 204, 100, 14, 255 }, Pixels.At(image, 0, 0));
             Assert.Throws<ArgumentOutOfRangeException>(() => composer.ModifyPixels(new Int2(0, 0), new Int2(5, 1), (ref float r, ref float g, ref float b, ref float a) => { }));
+
+            // Half floats are stored red first, as the composer writes them; the operation changes the channel it names.
+            var hdr = new MemoryTarget(1, 1).Add(RenderLayers.Beauty, PixelFormats.Rgba_32F, 2f, 0.5f, 0.25f, 1f);
+            composer.Compose(hdr, new Int2(0, 0), new Int2(1, 1));
+            composer.ModifyPixels(new Int2(0, 0), new Int2(1, 1), (ref float r, ref float g, ref float b, ref float a) => r = 0f);
+            Assert.Equal(new[] { 0f, 0.5f, 0.25f, 1f }, Pixels.At(composer.PixelDataList[0].Layers[0], 0, 0));
         }
     }
 }

@@ -294,6 +294,27 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
             }
         }
 
+        [Fact]
+        public void EachEntryOfAModuleGetsItsOwnGraphOnFirstUse()
+        {
+            using (var s = new StellarTestScene("duo"))
+            {
+                s.Declare(tx =>
+                {
+                    tx.DeclareShaderGraph(s.N("first"), new ShaderGraph { ShaderGraphDecl = "::duo::first_mat" });
+                    tx.DeclareMaterial(s.N("first"), new Material());
+                });
+                s.Declare(tx =>
+                {
+                    tx.DeclareShaderGraph(s.N("second"), new ShaderGraph { ShaderGraphDecl = "::duo::second_mat" });
+                    tx.DeclareMaterial(s.N("second"), new Material());
+                });
+
+                Assert.Equal(0.2f, s.Scene.Materials.Get(s.N("first")).Handle.Params["roughness"]);
+                Assert.Equal(0.7f, s.Scene.Materials.Get(s.N("second")).Handle.Params["roughness"]);
+            }
+        }
+
         /// <summary>
         /// The steps from a canvas's sink back to its source, following each step's first input.
         /// </summary>

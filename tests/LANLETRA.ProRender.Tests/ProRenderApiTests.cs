@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
+using System.Reflection;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Renderer;
 using Daldarix.Common.Base.Types;
@@ -16,6 +17,7 @@ using LANLETRA.ProRender.Adapter;
 using LANLETRA.ProRender.Adapter.Materials;
 using LANLETRA.ProRender.Adapter.Mocks;
 using LANLETRA.ProRender.Adapter.RenderTargets;
+using LANLETRA.ProRender.RadeonProRender;
 using LANLETRA.ProRender.RadeonProRender.MaterialNodes;
 using Xunit;
 
@@ -41,10 +43,10 @@ namespace LANLETRA.ProRender.Tests
                 Assert.Equal(new[] { RenderingMethodEnum.RM_PROGRESSIVE }, api.AvailableRenderModes);
                 Assert.Equal(new List<RenderLayers> { RenderLayers.ColourAov, RenderLayers.ContourAov }, api.Details.SupportedRenderLayers[RenderingMethodEnum.RM_PROGRESSIVE]);
 
-                var cuda = api.Details.Requirements.GpuRequirements.Values.Single().Single(e => e.Type == RequirementType.CudaComputeCapability);
+                var cuda = api.Details.Requirements.GpuRequirements.Values.Single().Single(e => e.Type == RequirementType.NvidiaComputeCapability);
                 Assert.Equal("6.0", cuda.RequiredValueStr);
-                Assert.False(api.ShowRequirementEntry(gpu, cuda, RenderingMethodEnum.RM_PROGRESSIVE));
-                Assert.Equal(CapabilityLevel.Unsupported, api.SupportsRequirementEntry(gpu, cuda, RenderingMethodEnum.RM_PROGRESSIVE));
+                Assert.True(api.ShowRequirementEntry(gpu, cuda, RenderingMethodEnum.RM_PROGRESSIVE));
+                Assert.Equal(CapabilityLevel.Supported, api.SupportsRequirementEntry(gpu, cuda, RenderingMethodEnum.RM_PROGRESSIVE));
             }
         }
 
@@ -63,6 +65,27 @@ namespace LANLETRA.ProRender.Tests
                 Assert.IsType<RprMatteMaterial>(red);
                 Assert.True(scene.State.TryGetMaterial("glass", out _, out var glass));
                 Assert.IsType<RprGlassMaterial>(glass);
+            }
+        }
+
+        [Fact]
+        public void ReDeclaringAGroupWithoutAMemberHidesOnlyThatMember()
+        {
+            using (var scene = new ProRenderScene())
+            {
+                scene.Declare(ProRenderScene.Camera(), CameraPosition);
+                var shapes = (Dictionary<string, RprShapeBase>)typeof(RprTransactionState)
+                    .GetField("_shapes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene.State);
+                Assert.True(shapes["floorInstance"].GetFlag(Rpr.ShapeInfo.VISIBILITY_PRIMARY_ONLY_FLAG));
+
+                using (var tx = scene.Api.CreateTransaction())
+                {
+                    tx.DeclareGroup("root", new Group { Attached = { "paneInstance", "lightInstance" } });
+                }
+                scene.Flush();
+
+                Assert.False(shapes["floorInstance"].GetFlag(Rpr.ShapeInfo.VISIBILITY_PRIMARY_ONLY_FLAG));
+                Assert.True(shapes["paneInstance"].GetFlag(Rpr.ShapeInfo.VISIBILITY_PRIMARY_ONLY_FLAG));
             }
         }
 

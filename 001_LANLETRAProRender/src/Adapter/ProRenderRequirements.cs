@@ -7,7 +7,7 @@ using Daldarix.Common.Interfaces.System;
 namespace LANLETRA.ProRender.Adapter
 {
     /// <summary>
-    /// What ProRender needs of a GPU: a CUDA device needs compute capability 6.0 (the threshold
+    /// What ProRender needs of a GPU: an NVIDIA device needs compute capability 6.0 (the threshold
     /// RprApi also applies when it filters devices).
     /// </summary>
     internal class ProRenderRequirements : AllRequirements
@@ -16,7 +16,7 @@ namespace LANLETRA.ProRender.Adapter
 
         protected override IEnumerable<RequirementEntry> CreateGpuRequirements(IGpuInfo gpu, ISystemInfo systemInfo)
         {
-            yield return new RequirementEntry(RequirementType.CudaComputeCapability, MinimumCudaComputeCapability, (gpu as ICudaGpuInfo)?.CudaComputeCapability);
+            yield return new RequirementEntry(RequirementType.NvidiaComputeCapability, MinimumCudaComputeCapability, (gpu as ICudaGpuInfo)?.CudaComputeCapability);
         }
     }
 }

@@ -931,13 +931,13 @@ namespace LANLETRA.ProRender.Adapter
 
             if (_vizObjects.TryGetValue(groupName, out var vizGroup))
             {
-                ((VizGroup)vizGroup).Update(vizUpdate);
-
                 // Only the difference against the previous membership is attached or detached. The
                 // diff is computed from the stored list before Update replaces it.
                 toAttach = vizUpdate.Attached.Except(((VizGroup)vizGroup).Object.Attached).ToList();
 
                 toDetach = ((VizGroup)vizGroup).Object.Attached.Except(vizUpdate.Attached).ToList();
+
+                ((VizGroup)vizGroup).Update(vizUpdate);
             }
             else
             {

@@ -707,7 +707,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                         StellarVizContext.MdlEntryToModuleInfo.Add(materialGraphs[key], moduleInfo);
                 }
 
-                return StellarVizContext.MaterialGraphCache.Values.Last();
+                // The graph of the entry asked for; with no entry, a graph of the module.
+                return materialGraphs.First(kv => kv.Key.Contains("::" + mdlModuleName + "::" + moduleEntry)).Value;
             }
         }
 

@@ -10,6 +10,12 @@ namespace Daldarix.Common.Image
     /// </summary>
     internal static class PixelAccess
     {
+        /// <summary>
+        /// Where a blue, green, red or alpha channel lies in a half-float pixel, which holds red,
+        /// green, blue, alpha as the render output composer writes it.
+        /// </summary>
+        private static int HalfFloatChannel(int bgraChannel) => bgraChannel == 3 ? 3 : 2 - bgraChannel;
+
         public static void Read(ImageBuffer buffer, int pixelIndex, float[] bgra)
         {
             byte[] data = buffer.PixelData;
@@ -19,7 +25,7 @@ namespace Daldarix.Common.Image
                     int offset16 = pixelIndex * 8;
                     for (int c = 0; c < 4; c++)
                     {
-                        bgra[c] = BitConverterHalf.ToSingle(data, offset16 + c * 2);
+                        bgra[c] = BitConverterHalf.ToSingle(data, offset16 + HalfFloatChannel(c) * 2);
                     }
                     break;
                 case ImageBufferFormat.RgbRGBE:
@@ -50,7 +56,7 @@ namespace Daldarix.Common.Image
                     int offset16 = pixelIndex * 8;
                     for (int c = 0; c < 4; c++)
                     {
-                        BitConverterHalf.GetBytes(bgra[c]).CopyTo(data, offset16 + c * 2);
+                        BitConverterHalf.GetBytes(bgra[c]).CopyTo(data, offset16 + HalfFloatChannel(c) * 2);
                     }
                     break;
                 case ImageBufferFormat.RgbRGBE:

@@ -9,6 +9,8 @@ namespace Daldarix.Common.Interfaces.Raytrace
     /// </summary>
     public interface IMdlImporter : IDisposable
     {
+        void ImportMdlModule(string moduleName, bool isAxf);
+
         /// <summary>
         /// Loads the module and describes the materials it defines.
         /// </summary>

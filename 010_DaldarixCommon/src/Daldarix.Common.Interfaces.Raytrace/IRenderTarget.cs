@@ -14,6 +14,8 @@ namespace Daldarix.Common.Interfaces.Raytrace
 
         int Height { get; }
 
+        int CanvasCount { get; }
+
         bool IsHdr { get; }
 
         int GetBytesPerComponent(int canvasIndex);
@@ -21,6 +23,8 @@ namespace Daldarix.Common.Interfaces.Raytrace
         int GetComponentsPerPixel(int canvasIndex);
 
         PixelFormats GetPixelFormat(int canvasIndex);
+
+        int GetLayerCount(int canvasIndex);
 
         /// <summary>
         /// The pixels in system memory; IntPtr.Zero when there are none.
@@ -94,6 +98,10 @@ namespace Daldarix.Common.Interfaces.Raytrace
         void SetSize(int width, int height);
 
         void UpdateDenoiserEnabled();
+
+        void UpdateToon(bool enabled, RenderLayers baseCanvas, Color3F edgeColor, float detailLevel);
+
+        void DisposeTarget();
     }
 
     /// <summary>

@@ -10,6 +10,8 @@ namespace Daldarix.Common.Interfaces.Raytrace
     /// </summary>
     public interface IRenderer : IDisposable
     {
+        string Name { get; }
+
         bool IsRendering { get; }
 
         RendererStatus Status { get; }
@@ -20,6 +22,11 @@ namespace Daldarix.Common.Interfaces.Raytrace
         int Iterations { get; }
 
         int RenderUpdateCount { get; }
+
+        /// <summary>
+        /// The target of the render in progress or last done.
+        /// </summary>
+        IRenderTarget GetRenderTarget { get; }
 
         RendererException LastError { get; }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Base.Types.Interfaces;
 using Daldarix.Common.Interfaces.Raytrace.Data;
@@ -15,6 +16,8 @@ namespace Daldarix.Common.Interfaces.Raytrace
     /// </summary>
     public interface IRendererApi : IDisposable
     {
+        string Name { get; }
+
         bool IsInitialized { get; }
 
         Int2 RecommendedResolution { get; }
@@ -24,17 +27,34 @@ namespace Daldarix.Common.Interfaces.Raytrace
         /// </summary>
         Mutex RendererMutex { get; }
 
+        IEnumerable<RenderingMethodEnum> AvailableRenderModes { get; }
+
         RendererApiDetails Details { get; }
+
+        /// <summary>
+        /// Null when the renderer imports no MDL.
+        /// </summary>
+        IMdlImporter MdlImporter { get; }
 
         /// <summary>
         /// Null when the renderer has no cluster rendering.
         /// </summary>
         IClusterManager ClusterManager { get; }
 
+        RendererApiDriverWarningDetails WarningDetails { get; }
+
+        RendererNoCpuWarningDetails NoCpuWarningDetails { get; }
+
+        RendererLogger RendererLogger { get; }
+
         /// <summary>
         /// Raised when the renderer must be created anew (e.g. after a device change).
         /// </summary>
         event EventHandler RendererRecreatingRequested;
+
+        void AddResourcePath(string resourceSearchPath);
+
+        string AddShaderPath(string shaderSearchPath);
 
         void Initialize();
 
@@ -48,15 +68,41 @@ namespace Daldarix.Common.Interfaces.Raytrace
 
         IRenderTargetBuffer CreateRenderTargetBuffer(string contextId = null);
 
+        ITileSplitter CreateTileSplitter();
+
         ITransactionApi CreateTransaction(string contextId = null);
+
+        void EnableCpu(bool enable);
+
+        void SetCpuLoad(float limit);
+
+        float GetCpuLoad();
 
         int GetCpuProcessorCount();
 
         bool IsCpuEnabled();
 
+        void EnableGpu(uint id, bool enable);
+
         bool IsGpuEnabled(uint id);
 
+        uint GetGpuIdByIndex(int index);
+
+        int GetNumberOfGpus();
+
+        IGpuDevice GetGpu(uint id);
+
         List<IGpuDevice> GetGpus();
+
+        void SetGpus(List<IGpuDevice> gpus);
+
+        int GetPhysicalMemory();
+
+        ILog Logger();
+
+        void LoadShaders();
+
+        void Start(bool blocking);
 
         bool SupportsDownscaling();
 
@@ -64,17 +110,35 @@ namespace Daldarix.Common.Interfaces.Raytrace
 
         bool SupportsBlendAccelerationMode();
 
+        bool SupportsStereoRendering(RenderingMethodEnum method);
+
+        bool SupportsToonRendering(RenderingMethodEnum method);
+
         bool SupportsGpuAccurate();
 
         bool SupportsGpuFast();
 
         bool SupportsGpuDenoiser(long minimumGraphicsMemory);
 
+        bool SupportsCpuAccurate();
+
+        bool SupportsCpuFast();
+
         bool SupportsCpuDenoiser();
 
         bool SupportsDenoiser(RenderingMethodEnum renderingMethod);
 
+        bool IsDenoiserEnabledByDefault(RenderingMethodEnum renderingMethod);
+
+        bool SupportsFastRenderModeWithActiveUserSettings();
+
+        bool SupportsAccurateRenderModeWithActiveUserSettings();
+
         bool SupportsAccurateRenderModeWithActiveConfiguration();
+
+        bool ShowRequirementEntry(IGpuInfo gpuInfo, RequirementEntry entry, RenderingMethodEnum renderMode);
+
+        CapabilityLevel SupportsRequirementEntry(IGpuInfo gpuInfo, RequirementEntry entry, RenderingMethodEnum renderMode);
 
         void CleanMemory(string contextId);
     }

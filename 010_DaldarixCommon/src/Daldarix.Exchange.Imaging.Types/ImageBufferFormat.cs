@@ -8,7 +8,7 @@ namespace Daldarix.Exchange.Imaging.Types
         /// <summary>Four bytes per pixel: blue, green, red, alpha.</summary>
         BGRA8,
 
-        /// <summary>Four half floats (8 bytes) per pixel: blue, green, red, alpha.</summary>
+        /// <summary>Four half floats (8 bytes) per pixel: red, green, blue, alpha.</summary>
         BGRA16F,
 
         /// <summary>An RGB picture held in four bytes per pixel in blue, green, red, alpha order (decoded video frames).</summary>
