@@ -5,7 +5,6 @@ using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Types.Interfaces;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Plugins;
-using Daldarix.Common.Interfaces.Raytrace.Drawing;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.PlugIns;
 using Daldarix.Licensing;
@@ -68,7 +67,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
             try
             {
-                return HandOverToWpf(renderingContext.RenderDriver);
+                return HandOverToWpf(renderingContext);
             }
             finally
             {
@@ -126,11 +125,11 @@ namespace Daldarix.Rendering.ApplicationLayer
                 Logger.InfoFormat("Plug-in: {0} ({1})", plugin.FriendlyName, plugin.Type.FullName);
         }
 
-        private static int HandOverToWpf(IRenderDriver renderDriver)
+        private static int HandOverToWpf(RenderingContext renderingContext)
         {
             try
             {
-                return WpfApplicationHandOver.Run(renderDriver);
+                return WpfApplicationHandOver.Run(renderingContext);
             }
             catch (FileNotFoundException ex)
             {

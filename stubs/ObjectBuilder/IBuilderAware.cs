@@ -7,5 +7,8 @@ namespace Microsoft.Practices.ObjectBuilder
     /// </summary>
     public interface IBuilderAware
     {
+        void OnBuiltUp(string id);
+
+        void OnTearingDown();
     }
 }

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Daldarix.Common.Asset.Asset;
-using Daldarix.Common.Asset.Direct3DWrapper;
-using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.Interfaces;
+using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Graphics.Material;
@@ -58,15 +56,20 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Tests
         [Fact]
         public void ComplexityGrowsWithMaterialCostAndShrinksWithScreenCoverage()
         {
-            var store = new StoreProvider();
-            var inventoryPart = new InventoryPart();
-            var sphere = new MeshWrapper();
-            sphere.InitializeProceduralMesh(ProceduralMeshType.Sphere, new ProceduralSphereData(1f));
-            store.ProjectDataStore.AssetWrapperStore.UpdateValue(inventoryPart, sphere);
-            var part = new PartInstance { InventoryPart = inventoryPart };
+            var document = new ProjectDocument();
             var camera = new CameraModel { Transform = Matrix34.LookAt(new Float3(0, 0, 10), Float3.Origin, Float3.YAxis), FieldOfView = (float)(Math.PI / 3) };
-            var view = new ProjectCurrents { CurrentCamera = camera, CurrentModelSet = new ModelSet(new ModelInstance(part)), CurrentScene = new SceneModel() };
-            var analyzer = new ViewComplexityHeuristicAnalyzer(null, view, null, store, new ModelHelpers(store));
+            var view = new ProjectCurrents { CurrentCamera = camera, CurrentModelSet = document.ModelSet, CurrentScene = new SceneModel() };
+            var analyzer = new ViewComplexityHeuristicAnalyzer(document, view, null, document, new ModelHelpers(document));
+            Assert.Equal(0f, analyzer.EstimateCurrentViewComplexity());
+
+            // The part's mesh counts once it is acquired into the store.
+            var part = new PartInstanceDataModel
+            {
+                InventoryPart = new InventoryPartDataModel { AssetHandle = new ProceduralMeshHandle(ProceduralMeshType.Sphere, new ProceduralSphereData(1f)) }
+            };
+            document.AddModel(new ModelInstanceDataModel { Parts = { part } });
+            Assert.Equal(0f, analyzer.EstimateCurrentViewComplexity());
+            new ProjectAssetAcquisitionManager(document).AcquireRelevantAssets(view, false, null);
 
             // 4096 triangles at the base cost 5: (log2(20480) - log2(10000)) / (22 - log2(10000)) / 2.
             Assert.Equal(0.059354f, analyzer.EstimateCurrentViewComplexity(), 4);
@@ -81,9 +84,6 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Tests
             Assert.Equal(0.059354f * 0.2f, analyzer.EstimateCurrentViewComplexity(), 4);
             camera.Transform = Matrix34.LookAt(new Float3(0, 0, 1.5f), Float3.Origin, Float3.YAxis);
             Assert.Equal(0.059354f, analyzer.EstimateCurrentViewComplexity(), 4);
-
-            view.CurrentModelSet = new ModelSet();
-            Assert.Equal(0f, analyzer.EstimateCurrentViewComplexity());
         }
 
         [Fact]
@@ -112,70 +112,11 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Tests
             public TextureSettings TextureSettings { get; } = new TextureSettings();
         }
 
-        private class InventoryPart : IInventoryPartDataModel
-        {
-            public Guid Guid { get; } = Guid.NewGuid();
-            public string Name => "part";
-        }
-
-        private class PartInstance : IPartInstanceDataModel
-        {
-            public Guid Guid { get; } = Guid.NewGuid();
-            public string Name => "part instance";
-            public IInventoryPartDataModel InventoryPart { get; set; }
-            public IInventoryMaterialDataModel Material { get; set; }
-        }
-
-        private class ModelInstance : IPropInstanceDataModel
-        {
-            public ModelInstance(params IPartInstanceDataModel[] parts) { Parts = parts; }
-            public Guid Guid { get; } = Guid.NewGuid();
-            public string Name => "model";
-            public IEnumerable<IPartInstanceDataModel> Parts { get; }
-        }
-
-        private class ModelSet : IModelSetDataModel
-        {
-            public ModelSet(params IModelInstanceDataModel[] models) { Models = models; }
-            public Guid Guid { get; } = Guid.NewGuid();
-            public string Name => "model set";
-            public IEnumerable<IModelInstanceDataModel> Models { get; }
-        }
-
         private class SceneModel : ISceneDataModel
         {
             public Guid Guid { get; } = Guid.NewGuid();
             public string Name => "scene";
             public IEnumerable<IPropInstanceDataModel> Props { get; } = new IPropInstanceDataModel[0];
-        }
-
-        private class StoreProvider : IProjectPackageDataStoreProvider
-        {
-            public ProjectDataStore ProjectDataStore { get; } = new ProjectDataStore();
-        }
-
-        /// <summary>
-        /// Bounds of the part meshes in the store (the parts are placed at the origin).
-        /// </summary>
-        private class ModelHelpers : IModelHelpers
-        {
-            private readonly StoreProvider store;
-
-            public ModelHelpers(StoreProvider store) { this.store = store; }
-
-            public AxisAlignedBoundingBox GetModelInstanceWorldSpaceBoundingBox(IModelInstanceDataModel modelInstance)
-            {
-                var box = new AxisAlignedBoundingBox();
-                box.SetAccumulationStartValues();
-                foreach (var part in modelInstance.Parts)
-                {
-                    foreach (var vertex in ((IMeshWrapper)store.ProjectDataStore.AssetWrapperStore.GetValue(part.InventoryPart)).Mesh.Vertices)
-                    {
-                        box.Union(new AxisAlignedBoundingBox(vertex, vertex));
-                    }
-                }
-                return box;
-            }
         }
     }
 }

@@ -1,3 +1,5 @@
+using Daldarix.Common.Asset.Direct3DWrapper;
+
 namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
 {
     /// <summary>
@@ -5,5 +7,15 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
     /// </summary>
     public interface IRenderDrawingToolkit
     {
+        MeshWrapper FullArc { get; }
+
+        MeshWrapper ScreenCircle1 { get; }
+
+        MeshWrapper ScreenCircle2 { get; }
+
+        /// <summary>
+        /// Null when there is no watermark.
+        /// </summary>
+        TextureWrapper WatermarkWrapper { get; }
     }
 }

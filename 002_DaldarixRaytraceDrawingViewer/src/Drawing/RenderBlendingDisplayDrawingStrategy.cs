@@ -35,5 +35,13 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
             RenderTargets = renderTargets;
             RayTracedShare = rayTracedShare;
         }
+
+        /// <summary>
+        /// The ray-traced textures are bound over the raster scene the drawing engine draws.
+        /// </summary>
+        public override void Draw(BaseFrameContext frameContext)
+        {
+            RenderDisplayDrawingStrategy.ActivateRenderTextures(RenderTargets, frameContext.DeviceContext);
+        }
     }
 }

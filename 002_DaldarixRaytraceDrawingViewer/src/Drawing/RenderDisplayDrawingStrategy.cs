@@ -30,5 +30,31 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
         {
             RenderTargets = renderTargets;
         }
+
+        public override void Draw(BaseFrameContext frameContext)
+        {
+            ActivateRenderTextures(RenderTargets, frameContext.DeviceContext);
+        }
+
+        /// <summary>
+        /// Brings the texture of each canvas and layer of the targets up to their latest copied
+        /// frame and binds it, once usable, to its shader slot (in canvas then layer order).
+        /// </summary>
+        internal static void ActivateRenderTextures(IRenderTargets renderTargets, IDeviceContext deviceContext)
+        {
+            var slot = 0;
+            for (var canvas = 0; canvas < renderTargets.CanvasCount; canvas++)
+            {
+                for (var layer = 0; layer < renderTargets.LayerCount(canvas); layer++, slot++)
+                {
+                    var texture = renderTargets.GetTextureAsset(canvas, layer);
+                    texture.BuildTexture(deviceContext);
+                    if (texture.IsUsableTexture())
+                    {
+                        texture.ActivateTexture(deviceContext, slot, slot);
+                    }
+                }
+            }
+        }
     }
 }

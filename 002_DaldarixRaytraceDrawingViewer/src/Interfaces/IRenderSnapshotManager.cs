@@ -1,3 +1,7 @@
+using System.Windows;
+using System.Windows.Media.Imaging;
+using Daldarix.Common.Interfaces.Progress;
+
 namespace Daldarix.Raytrace.Drawing.Viewer.Interfaces
 {
     /// <summary>
@@ -5,5 +9,10 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Interfaces
     /// </summary>
     public interface IRenderSnapshotManager
     {
+        BitmapImage CompositedSnapshot(IProgressState progressState);
+
+        BitmapImage Snapshot(IProgressState progressState);
+
+        BitmapImage DrawingSnapshot(IProgressState progressState, Size resolution);
     }
 }

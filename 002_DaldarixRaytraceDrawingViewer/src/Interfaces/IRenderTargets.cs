@@ -1,4 +1,7 @@
+using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Raytrace;
+using Daldarix.Common.Interfaces.RenderOutputSettings;
+using Daldarix.Raytrace.Drawing.Viewer.Drawing;
 
 namespace Daldarix.Raytrace.Drawing.Viewer.Interfaces
 {
@@ -14,10 +17,32 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Interfaces
 
         bool IsInitialized { get; }
 
+        int CanvasCount { get; }
+
+        int ActiveCanvasIndex { get; }
+
         int Descaling { get; set; }
+
+        Int2 CurrentSize { get; }
+
+        Int2 CurrentPixelDimensions { get; }
+
+        Int2 TileBoundMin { get; set; }
+
+        Int2 TileBoundMax { get; set; }
 
         void InitializeTargets();
 
         void Shutdown();
+
+        int LayerCount(int canvasIndex);
+
+        RenderTargetTextureAssetUsage GetTextureAsset(int canvasIndex, int layerIndex);
+
+        void SetTileBounds(Int2 min, Int2 max);
+
+        void SetCameraAspectRatio(Float2 aspectRatio);
+
+        void SetOffline(bool offline, IRenderOutputSettings renderOutputSettings);
     }
 }

@@ -5,5 +5,9 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Interfaces
     /// </summary>
     public interface IViewComplexityHeuristicAnalyzer
     {
+        /// <summary>
+        /// A score from 0 (cheap) upwards, at most 0.5.
+        /// </summary>
+        float EstimateCurrentViewComplexity();
     }
 }

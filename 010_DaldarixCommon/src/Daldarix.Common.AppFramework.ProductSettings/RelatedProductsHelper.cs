@@ -58,7 +58,10 @@ namespace Daldarix.Common.AppFramework.ProductSettings
             public string ProductFlavour { get { return null; } }
             public ILicense License { get; private set; }
             public List<IProductSettings> RelatedProducts { get; private set; }
+            public bool InTrialMode { get { return License != null && License.IsTrialLicense; } }
             public string ExeName { get; private set; }
+            public IRenderingSettings RenderingSettings { get { return null; } }
+            public string DefaultContentFolderName { get { return null; } }
 
             public void SetAcquiredLicense(ILicense acquiredLicenses)
             {

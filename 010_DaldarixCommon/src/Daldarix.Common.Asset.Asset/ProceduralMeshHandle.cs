@@ -9,8 +9,11 @@ namespace Daldarix.Common.Asset.Asset
     {
         public ProceduralMeshHandle(ProceduralMeshType meshType, ProceduralMeshData proceduralMeshData)
         {
+            MeshType = meshType;
             ProceduralMeshData = proceduralMeshData;
         }
+
+        public ProceduralMeshType MeshType { get; }
 
         public ProceduralMeshData ProceduralMeshData { get; }
     }

@@ -6,7 +6,7 @@ namespace Daldarix.Common.DataModel.Asset
     /// Loads a project's assets from its asset store folder, where each asset file is named after
     /// its asset Guid.
     /// </summary>
-    public class ProjectAssetAccessor : IAssetAccessor
+    public class ProjectAssetAccessor : IAnimationAssetAccessor
     {
         private readonly string assetStorePath;
 

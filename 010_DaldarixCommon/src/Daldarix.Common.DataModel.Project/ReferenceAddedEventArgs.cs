@@ -9,6 +9,12 @@ namespace Daldarix.Common.DataModel.Project
     /// </summary>
     public class ReferenceAddedEventArgs : EventArgs
     {
+        public ReferenceAddedEventArgs(IBaseDataModel referent, bool isDataReference)
+        {
+            Referent = referent;
+            IsDataReference = isDataReference;
+        }
+
         public IBaseDataModel Referent { get; }
 
         public bool IsDataReference { get; }

@@ -5,5 +5,6 @@ namespace Daldarix.Common.Interfaces.Framework
     /// </summary>
     public interface IIdleObserver
     {
+        void OnIdle();
     }
 }

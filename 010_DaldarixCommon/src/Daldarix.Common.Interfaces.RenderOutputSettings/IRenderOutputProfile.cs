@@ -10,6 +10,7 @@ namespace Daldarix.Common.Interfaces.RenderOutputSettings
     {
         IRenderOutputSettings Settings { get; set; }
         string Name { get; set; }
+        bool Locked { get; set; }
         string UniqueAndOrderedId { get; }
 
         /// <summary>

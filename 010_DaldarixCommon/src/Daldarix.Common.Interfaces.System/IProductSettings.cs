@@ -1,3 +1,4 @@
+using global::System.Collections.Generic;
 using Daldarix.Common.Interfaces.Licensing;
 
 namespace Daldarix.Common.Interfaces.System
@@ -15,12 +16,23 @@ namespace Daldarix.Common.Interfaces.System
         /// </summary>
         string ProductFlavour { get; }
 
+        ILicense License { get; }
+
+        /// <summary>
+        /// The installed products that work with this one.
+        /// </summary>
+        List<IProductSettings> RelatedProducts { get; }
+
+        bool InTrialMode { get; }
         string ExeName { get; }
 
         /// <summary>
         /// Sets the licence acquired at start (null when none was granted) and what it grants.
         /// </summary>
         void SetAcquiredLicense(ILicense acquiredLicenses);
+
+        IRenderingSettings RenderingSettings { get; }
+        string DefaultContentFolderName { get; }
     }
 
     /// <summary>
@@ -28,6 +40,7 @@ namespace Daldarix.Common.Interfaces.System
     /// </summary>
     public interface ISkuProductSettings
     {
+        ISkuSettings SkuSettings { get; }
     }
 
     /// <summary>

@@ -9,5 +9,10 @@ namespace Daldarix.Common.Interfaces.System
         /// True when rendering runs under a trial licence.
         /// </summary>
         bool IsTrial { get; }
+
+        /// <summary>
+        /// The limit the licence puts on rendering; 0 for none.
+        /// </summary>
+        int RenderLimit { get; }
     }
 }

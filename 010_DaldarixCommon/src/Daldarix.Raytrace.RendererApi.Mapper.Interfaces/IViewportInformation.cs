@@ -8,5 +8,14 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Interfaces
     public interface IViewportInformation
     {
         Int2 CurrentSize { get; }
+
+        /// <summary>
+        /// The pixels actually rendered (descaled, or the output size when rendering offline).
+        /// </summary>
+        Int2 CurrentPixelDimensions { get; }
+
+        Int2 TileBoundMin { get; }
+
+        Int2 TileBoundMax { get; }
     }
 }

@@ -7,6 +7,10 @@ namespace Daldarix.UDrive.Drawing.Interfaces
     /// </summary>
     public interface IDrawController
     {
+        IDrawControl DrawControl { get; }
+
+        void SetControlTarget(IDrawControl target);
+
         void DoDrawing(QueueFrameType queuedFrameType, int framecount, bool doPresent, IProgressState progressState);
 
         void DoDrawingPresentation();

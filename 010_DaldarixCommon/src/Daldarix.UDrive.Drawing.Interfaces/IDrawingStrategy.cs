@@ -5,5 +5,9 @@ namespace Daldarix.UDrive.Drawing.Interfaces
     /// </summary>
     public interface IDrawingStrategy
     {
+        /// <summary>
+        /// Draws the frame with the device context the drawing manager set on it.
+        /// </summary>
+        void Draw(BaseFrameContext frameContext);
     }
 }

@@ -1,3 +1,5 @@
+using Daldarix.Common.Base.Types;
+
 namespace Daldarix.UDrive.Drawing.Interfaces
 {
     /// <summary>
@@ -5,5 +7,14 @@ namespace Daldarix.UDrive.Drawing.Interfaces
     /// </summary>
     public interface ITextureUsage
     {
+        TextureOperations TextureOperations { get; }
+
+        TextureSettings TextureSettings { get; }
+
+        bool IsUsableTexture();
+
+        void BuildTexture(IDeviceContext deviceContext);
+
+        void ActivateTexture(IDeviceContext deviceContext, int textureslot, int samplerslot);
     }
 }

@@ -13,7 +13,17 @@ namespace Daldarix.UDrive.Drawing.Manage
     /// </summary>
     public class DeviceManager : IDeviceManager, IDisposable
     {
-        private readonly Lazy<DeviceAdapterContext> _context = new Lazy<DeviceAdapterContext>(() => new DeviceAdapterContext());
+        private readonly Lazy<DeviceAdapterContext> _context;
+
+        public DeviceManager()
+        {
+            _context = new Lazy<DeviceAdapterContext>(() => new DeviceAdapterContext(GlobalDrawingSettings));
+        }
+
+        /// <summary>
+        /// The drawing settings of the device, to be had before the device is created.
+        /// </summary>
+        public IGlobalDrawingSettings GlobalDrawingSettings { get; } = new DrawingSettings();
 
         public IDeviceAdapterContext GetDeviceContextForTarget(object target = null)
         {
@@ -36,8 +46,9 @@ namespace Daldarix.UDrive.Drawing.Manage
         {
             private readonly Dictionary<Type, object> _helpers = new Dictionary<Type, object>();
 
-            public DeviceAdapterContext()
+            public DeviceAdapterContext(IGlobalDrawingSettings globalDrawingSettings)
             {
+                GlobalDrawingSettings = globalDrawingSettings;
                 Device = new Device(DriverType.Hardware, DeviceCreationFlags.BgraSupport);
             }
 
@@ -69,7 +80,7 @@ namespace Daldarix.UDrive.Drawing.Manage
                 get { return Device.ImmediateContext; }
             }
 
-            public IGlobalDrawingSettings GlobalDrawingSettings { get; } = new DrawingSettings();
+            public IGlobalDrawingSettings GlobalDrawingSettings { get; }
 
             /// <summary>
             /// One helper of each type per device, created with its parameterless constructor.

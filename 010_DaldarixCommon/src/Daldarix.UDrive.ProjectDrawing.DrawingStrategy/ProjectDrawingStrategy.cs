@@ -27,5 +27,13 @@ namespace Daldarix.UDrive.ProjectDrawing.DrawingStrategy
             Selections = selections;
             AssetAccessor = assetAccessor;
         }
+
+        /// <summary>
+        /// The raster scene is drawn by the drawing engine itself; a strategy adds what it draws
+        /// beyond it.
+        /// </summary>
+        public virtual void Draw(BaseFrameContext frameContext)
+        {
+        }
     }
 }

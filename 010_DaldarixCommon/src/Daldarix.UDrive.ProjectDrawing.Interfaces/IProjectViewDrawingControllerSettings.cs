@@ -1,3 +1,8 @@
+using System;
+using System.Windows;
+using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.Graphics.Material;
+
 namespace Daldarix.UDrive.ProjectDrawing.Interfaces
 {
     /// <summary>
@@ -6,5 +11,22 @@ namespace Daldarix.UDrive.ProjectDrawing.Interfaces
     /// </summary>
     public interface IProjectViewDrawingControllerSettings
     {
+        Rect ViewportTarget { get; set; }
+
+        bool EnableDrawing { set; }
+
+        IBaseDataModel DropTargetHighlight { set; }
+
+        UserMaterial DropTargetHighlightMaterial { set; }
+
+        TextureSet DropTargetHighlightMaterialTextures { set; }
+
+        Guid DropTargetHighlightMaterialNodeGuid { set; }
+
+        int CurrentAccumulationFrame { get; set; }
+
+        bool NextRasterFrameUseAccumulation { get; set; }
+
+        void DoManualNextRasterAccum();
     }
 }

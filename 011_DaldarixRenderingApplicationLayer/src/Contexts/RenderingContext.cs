@@ -1,23 +1,34 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Boost.Connection;
+using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Currents;
+using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.DataModel.Project;
+using Daldarix.Common.DataModel.Selections;
+using Daldarix.Common.Image;
+using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Raytrace.Drawing;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.Raytrace.Drawing.Viewer.Drawing;
+using Daldarix.Raytrace.Drawing.Viewer.Render;
 using Daldarix.Raytrace.Drawing.Viewer.View;
 using Daldarix.Raytrace.RendererApi.Mapper.Mappers;
 using Daldarix.UDrive.Drawing.Manage;
+using Microsoft.Practices.ObjectBuilder;
 
 namespace Daldarix.Rendering.ApplicationLayer.Contexts
 {
     /// <summary>
     /// The rendering layer of the application and the context its objects are asked of: the renderer API
-    /// the user settings name, the viewport render targets initialised over it and the render driver,
-    /// each with what it needs. It serves its objects by every type they implement; what it does not
-    /// serve is asked of its parent context.
+    /// the user settings name, the viewport render targets initialised over it, the render driver, the
+    /// project document, the output composer and the view complexity analyzer, each with what it needs.
+    /// It serves its objects, itself included, by every type they implement; what it does not serve is
+    /// asked of its parent context. It is also the context of the one viewport, which is always visible.
     /// </summary>
-    public sealed class RenderingContext : IContext
+    public sealed class RenderingContext : IContext, IServiceProvider, ICurrentViewportContextProvider
     {
         private readonly IContext parent;
         private readonly List<object> objects = new List<object>();
@@ -34,8 +45,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
             RenderTargets = new RenderTargets(this, resolutionSettings, projectCurrents, RendererApiManager);
             objects.AddRange(new object[]
             {
-                userSettings, systemInfo, deviceManager, RendererApiManager, resolutionSettings, projectCurrents, RenderTargets,
-                new CopiedRenderTargetProvider(RendererApiManager)
+                this, userSettings, systemInfo, deviceManager, deviceManager.GlobalDrawingSettings, RendererApiManager, resolutionSettings,
+                projectCurrents, RenderTargets, new CopiedRenderTargetProvider(RendererApiManager)
             });
             // Asks this context for the copied render target provider.
             RenderTargets.InitializeTargets();
@@ -55,6 +66,21 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
                 viewportTransactor, documentTransactor, frameQueueing, statistics, viewManager, delayedBatchOperator, boostConnectionManager,
                 progressManager, RenderDriver
             });
+
+            // The project document, whose models the viewport shows, and what the viewport's drawing,
+            // composing and thumbnails need beside it.
+            Document = new ProjectDocument();
+            projectCurrents.CurrentModelSet = Document.ModelSet;
+            objects.AddRange(new object[]
+            {
+                Document, new AnimationSelections(), new ProjectAssetAccessor(), new InterfaceEditingState(), new PartSplittingViewportData(),
+                new IdleManager(), new UniqueNamer(), new ImageManager(), new WatermarkImage()
+            });
+            Create<ProjectAssetAcquisitionManager>();
+            Create<ModelHelpers>();
+            Create<RenderOutputComposer>();
+            Create<RenderDrawingToolkit>();
+            Create<ViewComplexityHeuristicAnalyzer>();
         }
 
         public RendererApiManager RendererApiManager { get; }
@@ -65,6 +91,27 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
         /// Created here; it starts in the WPF application (it needs the WPF dispatcher).
         /// </summary>
         public IRenderDriver RenderDriver { get; }
+
+        public ProjectDocument Document { get; }
+
+        /// <summary>
+        /// Creates an object as the application's container would and serves it from then on: each
+        /// constructor parameter is what this context serves of its type, and an IBuilderAware object
+        /// is told that it has been built up.
+        /// </summary>
+        public T Create<T>()
+        {
+            var constructor = typeof(T).GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+            var item = (T)constructor.Invoke(constructor.GetParameters().Select(parameter => GetService(parameter.ParameterType)).ToArray());
+            objects.Add(item);
+            (item as IBuilderAware)?.OnBuiltUp(null);
+            return item;
+        }
+
+        public IContext FindVisibleViewportViewContext()
+        {
+            return this;
+        }
 
         public T Get<T>()
         {
@@ -78,14 +125,13 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
 
         public T GetService<T>()
         {
-            foreach (var item in objects)
-            {
-                if (item is T)
-                {
-                    return (T)item;
-                }
-            }
-            return parent == null ? default(T) : parent.GetService<T>();
+            return (T)GetService(typeof(T));
+        }
+
+        public object GetService(Type serviceType)
+        {
+            return objects.FirstOrDefault(serviceType.IsInstanceOfType) ?? (parent == null ? null
+                : typeof(IContext).GetMethod(nameof(IContext.GetService)).MakeGenericMethod(serviceType).Invoke(parent, null));
         }
 
         public IEnumerable<T> FindAllAncestorsInclusive<T>()
@@ -104,11 +150,15 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
         }
 
         /// <summary>
-        /// Releases the viewport targets, the renderer API and the graphics device, once the render
-        /// driver has shut down (or never started).
+        /// Tears down what was built up, then releases the viewport targets, the renderer API and the
+        /// graphics device, once the render driver has shut down (or never started).
         /// </summary>
         public void Shutdown()
         {
+            foreach (var item in objects.OfType<IBuilderAware>())
+            {
+                item.OnTearingDown();
+            }
             RenderTargets.Shutdown();
             RendererApiManager.RendererApi.Dispose();
             deviceManager.Dispose();
