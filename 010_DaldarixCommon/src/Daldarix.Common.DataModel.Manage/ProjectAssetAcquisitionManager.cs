@@ -24,30 +24,26 @@ namespace Daldarix.Common.DataModel.Manage
 
         public void AcquireRelevantAssets(IProjectCurrents currents, bool forceReload, IProgressState progressState)
         {
-            var modelSet = ((IWriteableCurrents)currents).CurrentModelSet;
-            foreach (var model in modelSet?.Models ?? Enumerable.Empty<IModelInstanceDataModel>())
+            foreach (var model in ((IWriteableCurrents)currents).CurrentModelSet.Models)
             {
                 AcquireRelevantAssets(model, forceReload, null, progressState);
             }
         }
 
         /// <summary>
-        /// A model brings in the meshes of its parts, a part instance or an inventory part its own;
-        /// procedural meshes are generated and need no accessor.
+        /// A model brings in the meshes of its parts; procedural meshes are generated and need no
+        /// accessor.
         /// </summary>
         public void AcquireRelevantAssets(IBaseDataModel referent, bool forceReload, IAssetAccessor assetAccessor, IProgressState progressState)
         {
-            var inventoryParts = referent is IModelInstanceDataModel model ? model.Parts.Select(part => part.InventoryPart)
-                : referent is IPartInstanceDataModel part ? new[] { part.InventoryPart }
-                : new[] { referent as IInventoryPartDataModel };
             var store = projectDataStoreProvider.ProjectDataStore.AssetWrapperStore;
-            foreach (var inventoryPart in inventoryParts)
+            foreach (var part in (referent as IModelInstanceDataModel)?.Parts ?? Enumerable.Empty<IPartInstanceDataModel>())
             {
-                if ((inventoryPart as IAssetHandleDataModel)?.AssetHandle is ProceduralMeshHandle handle && (forceReload || !store.ContainsKey(inventoryPart)))
+                if ((part.InventoryPart as IAssetHandleDataModel)?.AssetHandle is ProceduralMeshHandle handle && (forceReload || !store.ContainsKey(part.InventoryPart)))
                 {
                     var mesh = new MeshWrapper();
                     mesh.InitializeProceduralMesh(handle.MeshType, handle.ProceduralMeshData);
-                    store.UpdateValue(inventoryPart, mesh);
+                    store.UpdateValue(part.InventoryPart, mesh);
                 }
             }
         }
