@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
+using System.Windows.Threading;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.UDrive.Drawing.Interfaces;
 
@@ -9,15 +10,18 @@ namespace Daldarix.Rendering.ApplicationLayer
 {
     /// <summary>
     /// Queues frames for the registered draw controllers and draws them when WPF renders its next frame
-    /// (CompositionTarget.Rendering), on the UI thread. While subscribed to WPF's frames it raises
+    /// (CompositionTarget.Rendering), on the UI thread: frames queued from another thread are queued on
+    /// the dispatcher of the thread that created it. While subscribed to WPF's frames it raises
     /// ControlDrawing on each of them; with UnsubscribeOnDraw set it unsubscribes once the queued frames
-    /// are drawn, and a newly queued frame subscribes again.
+    /// are drawn, and a newly queued frame subscribes again; otherwise every registered controller is
+    /// drawn on each frame.
     /// </summary>
     public class FrameQueueing : IFrameQueueing
     {
         private readonly Dictionary<IDrawController, IDrawControl> drawControllers = new Dictionary<IDrawController, IDrawControl>();
         private readonly Dictionary<IDrawController, QueueFrameType> queuedFrames = new Dictionary<IDrawController, QueueFrameType>();
         private readonly DummyProgressState progressState = new DummyProgressState();
+        private readonly Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
         private bool subscribed;
         private int frameCount;
 
@@ -27,6 +31,11 @@ namespace Daldarix.Rendering.ApplicationLayer
 
         public void QueueFrame()
         {
+            if (!dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(QueueFrame));
+                return;
+            }
             foreach (var drawController in drawControllers.Keys.ToList())
             {
                 QueueFrameFor(drawController);
@@ -44,6 +53,11 @@ namespace Daldarix.Rendering.ApplicationLayer
         /// </summary>
         public void QueueFrameFor(IDrawController drawController, QueueFrameType frameType)
         {
+            if (!dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(() => QueueFrameFor(drawController, frameType)));
+                return;
+            }
             if (frameType != QueueFrameType.Normal || !queuedFrames.ContainsKey(drawController))
             {
                 queuedFrames[drawController] = frameType;
@@ -86,6 +100,10 @@ namespace Daldarix.Rendering.ApplicationLayer
         private void OnRendering(object sender, EventArgs e)
         {
             ControlDrawing?.Invoke(this, new FrameDrawArgs());
+            if (!UnsubscribeOnDraw)
+            {
+                QueueFrame();
+            }
 
             var frames = queuedFrames.ToList();
             queuedFrames.Clear();

@@ -9,6 +9,7 @@ using Daldarix.Common.Base;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.System;
+using Daldarix.Common.Interfaces.ViewModels;
 
 namespace Daldarix.Rendering.ApplicationLayer
 {
@@ -17,7 +18,7 @@ namespace Daldarix.Rendering.ApplicationLayer
     /// (# starts a comment), names as the properties, enums by member name, lists separated by ';'.
     /// A missing file or name keeps the default.
     /// </summary>
-    public class UserSettings : IUserSettings
+    public class UserSettings : IUserSettings, IViewportViewModel
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(UserSettings).Name);
 

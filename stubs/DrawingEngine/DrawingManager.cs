@@ -1,6 +1,7 @@
-// Stand-in for the host program's raster drawing engine: a frame is drawn by handing the program's
-// device to the frame's strategy and running it; the engine's own raster scene, overlays and the
-// presentation into the target image are not rebuilt, and offscreen frames come back as plain images.
+// Stand-in for the host program's raster drawing engine: an offscreen frame is drawn by handing the
+// program's device to the frame's strategy and running it, and comes back as a plain image; the engine's
+// own raster scene, overlays and the presentation into a D3DImage are not rebuilt, so a frame into a
+// D3DImage is not drawn and reports no device.
 using System.Windows.Media.Imaging;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.UDrive.Drawing.Interfaces;
@@ -18,6 +19,10 @@ namespace Daldarix.UDrive.DrawingEngine
 
         public void DrawFrame(BaseFrameContext frameContext, IProgressState progressState, bool isFinal = true)
         {
+            if (!frameContext.IsOffscreen)
+            {
+                return;
+            }
             frameContext.DeviceContext = deviceManager.GetDeviceContextForTarget(frameContext.TargetImage).DeviceContext;
             frameContext.DrawingStrategy?.Draw(frameContext);
         }

@@ -4,6 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Daldarix.Common.Base.Types;
+using SharpDX.Direct3D;
+using SharpDX.Direct3D11;
+using SharpDX.DXGI;
+using Device1 = SharpDX.Direct3D11.Device1;
 
 namespace Daldarix.Raytrace.Stellar
 {
@@ -19,6 +23,17 @@ namespace Daldarix.Raytrace.Stellar
 
     public class StellarSharedBuffer : IDisposable
     {
+        /// <summary>
+        /// The engine's Direct3D 11 device, on which it opens the host's shared textures.
+        /// </summary>
+        private static readonly Lazy<Device1> InteropDevice = new Lazy<Device1>(() =>
+        {
+            using (var device = new SharpDX.Direct3D11.Device(DriverType.Hardware))
+            {
+                return device.QueryInterface<Device1>();
+            }
+        });
+
         private byte[] _pixels;
         private int _version;
 
@@ -50,11 +65,6 @@ namespace Daldarix.Raytrace.Stellar
         /// The shared texture handle of the GPU interop buffer, or null.
         /// </summary>
         public IntPtr? InteropHandle { get; private set; }
-
-        /// <summary>
-        /// The keyed-mutex keys of the last copy into the interop buffer.
-        /// </summary>
-        public (ulong Acquire, ulong Release) InteropKeys { get; private set; }
 
         public static int BytesPerChannel(StellarBufferFormat format)
         {
@@ -108,7 +118,16 @@ namespace Daldarix.Raytrace.Stellar
                 throw new InvalidOperationException("no GPU interop buffer");
             }
 
-            InteropKeys = (acquireKey, releaseKey);
+            using (var texture = InteropDevice.Value.OpenSharedResource1<Texture2D>(InteropHandle.Value))
+            using (var mutex = texture.QueryInterface<KeyedMutex>())
+            {
+                mutex.Acquire((long)acquireKey, int.MaxValue);
+                lock (this)
+                {
+                    InteropDevice.Value.ImmediateContext.UpdateSubresource(_pixels, texture, 0, _pixels.Length / Math.Max(1, Height));
+                }
+                mutex.Release((long)releaseKey);
+            }
         }
 
         /// <summary>

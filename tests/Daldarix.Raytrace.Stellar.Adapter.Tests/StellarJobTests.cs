@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using Daldarix.Common.Base.Renderer;
 using Daldarix.Common.Base.Types;
+using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Raytrace;
@@ -14,6 +15,7 @@ using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Raytrace.Stellar.Adapter.Api;
 using Daldarix.Raytrace.Stellar.Adapter.Buffer;
+using Daldarix.Raytrace.RendererApi.Mapper.Mappers;
 using Daldarix.Raytrace.Stellar.Adapter.Data;
 using Daldarix.Rendering.ApplicationLayer;
 using StellarInterop;
@@ -120,6 +122,46 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                     Assert.True(shape.HasCutPlaneCaps);
                     Assert.Equal(new Float3(1f, 0f, 0f), ((StellarSpectrumParam)shape.FillingMaterial.Params["albedo"]).Value);
                 });
+            }
+        }
+
+        [Fact]
+        public void S2_TheMaterialUpdaterDeclaresTheDocumentOrDefaultMaterialThatAnInstanceNamesAndDeletesIt()
+        {
+            using (var s = new StellarTestScene("updater"))
+            {
+                // As the thumbnails do: the updater names the material, the instance refers to it.
+                var updater = new MaterialMapUpdater(new UniqueNamer());
+                var metal = new InventoryMaterialDataModel { Material = new MetalMaterial { ReflectionColor = new Color3F(0.9f, 0.8f, 0.7f) } };
+                void Show(ITransactionApi tx)
+                {
+                    var instance = new Instance { Attached = s.N("ball") };
+                    instance.AssignAttribute("material", new Ref { Reference = updater.MaterialName });
+                    tx.ModifyInstance(s.N("ball_inst"), instance);
+                }
+                s.Declare(tx =>
+                {
+                    updater.Initialize(metal, null, false, tx, false, false, null);
+                    s.DeclareMesh(tx, "ball", "none");
+                    Show(tx);
+                });
+
+                var shape = s.Scene.StellarScene.Objects.OfType<StellarShape>().Single();
+                Assert.Same(s.Scene.Materials.Get(updater.MaterialName).Handle, shape.Material);
+                Assert.Equal(new Float3(0.9f, 0.8f, 0.7f), ((StellarSpectrumParam)shape.Material.Params["albedo"]).Value);
+                s.Declare(tx => updater.Destroy(tx));
+                Assert.Null(s.Scene.Materials.Get(updater.MaterialName));
+
+                // The default material (a material with no user material) is the engine's default PBR material.
+                s.Declare(tx =>
+                {
+                    updater.Initialize(null, null, false, tx, true, false, null);
+                    updater.Update();
+                    Show(tx);
+                });
+                Assert.Same(s.Scene.Materials.Get(updater.MaterialName).Handle, shape.Material);
+                Assert.NotNull(shape.Material);
+                s.Declare(tx => updater.Destroy(tx));
             }
         }
 

@@ -35,9 +35,9 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
         {
             ShaderGraph = StellarVizScene.ShaderGraphs.Get(Name);
             
-            // A missing material or a ToonMaterial gets the default PBR material, which is filled
-            // only from the shader graph.
-            if ((Material == null) || (Material.UserMaterial is ToonMaterial))
+            // A missing material or user material, or a ToonMaterial, gets the default PBR
+            // material, which is filled only from the shader graph.
+            if ((Material?.UserMaterial == null) || (Material.UserMaterial is ToonMaterial))
             {
                 CreateDefaultMaterial();
                 return;

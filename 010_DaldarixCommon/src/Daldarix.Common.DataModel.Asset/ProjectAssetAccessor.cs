@@ -10,6 +10,11 @@ namespace Daldarix.Common.DataModel.Asset
     {
         private readonly string assetStorePath;
 
+        public ProjectAssetAccessor(string assetStorePath)
+        {
+            this.assetStorePath = assetStorePath;
+        }
+
         public string GetAssetStorePath()
         {
             return assetStorePath;

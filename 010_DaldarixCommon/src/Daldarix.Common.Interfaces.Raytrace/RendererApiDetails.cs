@@ -61,9 +61,9 @@ namespace Daldarix.Common.Interfaces.Raytrace
         public bool SupportsUpscalingInFastMode { get; set; }
 
         /// <summary>
-        /// Whether the viewport's render driver runs each pass from the UI thread.
+        /// Whether the viewport's render driver runs each pass from the UI thread (the default).
         /// </summary>
-        public bool SyncRenderDriverWithUIThread { get; set; }
+        public bool SyncRenderDriverWithUIThread { get; set; } = true;
 
         /// <summary>
         /// Whether the U and V directions of normal-map textures are flipped.

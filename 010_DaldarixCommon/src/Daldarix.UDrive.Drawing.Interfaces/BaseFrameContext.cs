@@ -39,8 +39,12 @@ namespace Daldarix.UDrive.Drawing.Interfaces
 
         public bool IsOffscreen { get; private set; }
 
+        /// <summary>
+        /// Locks the image for the frame; the caller unlocks it once the frame is drawn.
+        /// </summary>
         public void DrawIntoD3DImage(D3DImage image, Int2 resolution)
         {
+            image.Lock();
             TargetImage = image;
             TargetResolution = resolution;
             IsOffscreen = false;

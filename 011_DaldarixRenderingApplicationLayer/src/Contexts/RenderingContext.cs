@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Boost.Connection;
+using Daldarix.Common.Base;
 using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.Manage;
@@ -9,6 +11,7 @@ using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces;
+using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Raytrace.Drawing;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.ObjectPanarchy.Panarchy;
@@ -26,9 +29,10 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
     /// the user settings name, the viewport render targets initialised over it, the render driver, the
     /// project document, the output composer and the view complexity analyzer, each with what it needs.
     /// It serves its objects, itself included, by every type they implement; what it does not serve is
-    /// asked of its parent context. It is also the context of the one viewport, which is always visible.
+    /// asked of its parent context. It is also the shell context of the main window and the context of the
+    /// one viewport, which is always visible.
     /// </summary>
-    public sealed class RenderingContext : IContext, IServiceProvider, ICurrentViewportContextProvider
+    public sealed class RenderingContext : IShellBaseContext, IServiceProvider, ICurrentViewportContextProvider
     {
         private readonly IContext parent;
         private readonly List<object> objects = new List<object>();
@@ -73,11 +77,13 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
             projectCurrents.CurrentModelSet = Document.ModelSet;
             objects.AddRange(new object[]
             {
-                Document, new AnimationSelections(), new ProjectAssetAccessor(), new InterfaceEditingState(), new PartSplittingViewportData(),
+                Document, new AnimationSelections(), new ProjectAssetAccessor(Path.Combine(PathSettings.FolderPaths.LocalAppDataViz, "AssetStore")),
+                new InterfaceEditingState(), new PartSplittingViewportData(),
                 new IdleManager(), new UniqueNamer(), new ImageManager(), new WatermarkImage()
             });
             Create<ProjectAssetAcquisitionManager>();
             Create<ModelHelpers>();
+            Create<MaterialMapUpdater>();
             Create<RenderOutputComposer>();
             Create<RenderDrawingToolkit>();
             Create<ViewComplexityHeuristicAnalyzer>();
