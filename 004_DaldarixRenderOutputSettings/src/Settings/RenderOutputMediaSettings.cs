@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using System.Xml;
 using Daldarix.Common.Interfaces.RenderOutputSettings;
 
 namespace Daldarix.RenderOutputSettings.Settings
@@ -42,21 +41,6 @@ namespace Daldarix.RenderOutputSettings.Settings
         #endregion
 
         #region Methods
-
-        /// <summary>
-        /// Steps past this object's wrapper element, in its empty or its start/end form.
-        /// </summary>
-        public override void ReadXml(XmlReader reader)
-        {
-            if (reader.IsEmptyElement)
-            {
-                reader.Read();
-                return;
-            }
-
-            reader.ReadStartElement();
-            reader.ReadEndElement();
-        }
 
         /// <summary>
         /// Any other settings type compares unequal.

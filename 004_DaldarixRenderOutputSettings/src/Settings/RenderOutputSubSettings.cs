@@ -52,8 +52,20 @@ namespace Daldarix.RenderOutputSettings.Settings
             return null;
         }
 
+        /// <summary>
+        /// Steps past this object's wrapper element, in its empty or its start/end form; subclasses
+        /// with values of their own read them.
+        /// </summary>
         public virtual void ReadXml(System.Xml.XmlReader reader)
         {
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+
+            reader.ReadStartElement();
+            reader.ReadEndElement();
         }
 
         public virtual void WriteXml(System.Xml.XmlWriter writer)
