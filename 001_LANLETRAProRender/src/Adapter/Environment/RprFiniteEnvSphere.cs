@@ -131,14 +131,15 @@ namespace LANLETRA.ProRender.Adapter.Environment
 			// units and is not scaled by the radius.
 			var scale = Matrix4x4.CreateScale(radius);
 			// _radius starts at 0. A first call with radius 0 leaves the sphere at unit scale.
-			if (_radius != radius)
+			var radiusChanged = _radius != radius;
+			if (radiusChanged)
 			{
 				_sphere.SetTransform(scale);
 				_radius = radius;
 				_transactionState.MarkDirty();
 			}
 
-			if (_flattenFloorOffset != flattenFloorOffset)
+			if (radiusChanged || _flattenFloorOffset != flattenFloorOffset)
 			{
 				_flattenFloor.SetTransform(scale * Matrix4x4.CreateTranslation(new Vector3(0.0f, flattenFloorOffset, 0.0f)));
 				_flattenFloorOffset = flattenFloorOffset;
