@@ -214,10 +214,10 @@ namespace LANLETRA.ProRender.Adapter.HybridPro
 			}
 			
 			// clamp the values to reasonable range
-			accMemSizeMB = Clamp(accMemSizeMB, 64, 4096);
-			mutableMemSizeMB = Clamp(mutableMemSizeMB, 64, 4096);
-			stagingMemSizeMB = Clamp(stagingMemSizeMB, 64, 4096);
-			scratchMemSizeMB = Clamp(scratchMemSizeMB, 64, 4096);
+			accMemSizeMB = Clamp(accMemSizeMB, 64, 4095);
+			mutableMemSizeMB = Clamp(mutableMemSizeMB, 64, 4095);
+			stagingMemSizeMB = Clamp(stagingMemSizeMB, 64, 4095);
+			scratchMemSizeMB = Clamp(scratchMemSizeMB, 64, 4095);
 			// apply memory configuration
 			props.Add((IntPtr)HybridAccMemorySizeProperty);
 			RprLog.Info($"RPR_CONTEXT_CREATEPROP_HYBRID_ACC_MEMORY_SIZE = {accMemSizeMB}MB");
