@@ -376,7 +376,7 @@ namespace LANLETRA.ProRender.Adapter.Materials
                 // Skip volumetric effect otherwise it is causing issues with raycasted shadowing
                 // in these software: Rhino/ Katana/ NUKE, but not in Houdini. Viz does not
                 // have material preview render, hence we need these extra controls for the texture gallery and user to enjoy it.
-                float absorptionDistance = attenuationDistance *= 0.1f;
+                float absorptionDistance = attenuationDistance * 0.1f;
                 if (absorptionDistance < MinAbsorptionDistance)
                 {
                     attenuationColor = Color3F.Black;
