@@ -82,7 +82,7 @@ namespace LANLETRA.ProRender.Adapter.Materials
                 _context.MaterialXAddPreloadedImage(imageFile, rprImage);
             }
 
-            nodeGraph = new MaterialXNodeGraph(matxDocument, "ng_" + textureData.Texture + "_" + dspbrName);
+            nodeGraph = new MaterialXNodeGraph(matxDocument, "ng_" + textureData.Texture + "_" + dspbrName + "_" + imageType);
 
             var uvMatrix = texturingOperations.GetUvMatrix().ToMatrix34();
 
@@ -256,7 +256,7 @@ namespace LANLETRA.ProRender.Adapter.Materials
             var subsurfaceColor = (Color3F)dspbr["subsurfaceColor"];
             var subsurfaceAnisotropy = (float)dspbr["subsurfaceAnisotropy"];
 
-            if (emissionEnergyNormalization)
+            if (emissionEnergyNormalization && (emissionColor.R > 0 || emissionColor.G > 0 || emissionColor.B > 0))
             {
                 // Divides by the relative luminance of the emission color, using the standard Rec.
                 // 709 / sRGB luminance weights, so the color sets only the hue and emissionValue
