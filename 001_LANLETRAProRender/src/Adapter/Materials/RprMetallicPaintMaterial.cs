@@ -55,7 +55,7 @@ namespace LANLETRA.ProRender.Adapter.Materials
             Uber.SetReflectionIor(3f);
             Uber.SetReflectionRoughness( GetReflectionRoughness(roughness, textures) );
 
-            RprValue colorTexture = GetColor(textures, TextureChannel.Diffuse, vizMaterial.BaseColor, 2.2f);
+            RprValue colorTexture = GetColor(textures, TextureChannel.Diffuse, vizMaterial.BaseColor.InvGamma(), 2.2f);
 
             if ( !flakesEnabled)
             {
