@@ -149,8 +149,11 @@ namespace LANLETRA.ProRender.Adapter.RenderTargets
                     };
 
                     var texture = new Texture2D(session.DeviceContext.Device, description);
-                    var sharedHandle = texture.QueryInterface<SharpDX.DXGI.Resource1>()
-                        .CreateSharedHandle(null, SharedResourceFlags.Read | SharedResourceFlags.Write, null);
+                    IntPtr sharedHandle;
+                    using (var dxgiResource = texture.QueryInterface<SharpDX.DXGI.Resource1>())
+                    {
+                        sharedHandle = dxgiResource.CreateSharedHandle(null, SharedResourceFlags.Read | SharedResourceFlags.Write, null);
+                    }
 
                     _dx11Textures[layerIndex, canvasIndex] = texture;
                     _sharedHandles[layerIndex, canvasIndex] = sharedHandle;
