@@ -319,6 +319,7 @@ namespace LANLETRA.ProRender.Adapter
                 if (null == target)
                 {
                     LastError = new RendererException("Invalid RenderTarget");
+                    Status = RendererStatus.Error;
                     return RenderResult.Error;
                 }
 
@@ -416,17 +417,18 @@ namespace LANLETRA.ProRender.Adapter
                             else
                                 Context.RprPp.Device.WaitForFence(lastFence, 60000000000);
 
-                            // The iteration count is added from the outer status only, which the
-                            // loop never changes, so a failed or aborted piece still counts in
-                            // full.
+                            // The loop's status becomes the outer status, so a failed or aborted
+                            // piece adds no iterations.
+                            status = pieceStatus;
+                            CheckIfAborted(ref status);
                             if (CheckIfSuccess(status))
                                 Iterations += iterationsPerCall;
                         }
                     }
                 }
 
-                // The result comes from the outer status only; a failure inside the loop does not
-                // turn into Cancelled or Error here.
+                // The result comes from the outer status, which carries any failure or abort from
+                // inside the loop.
                 switch (status)
                 {
                     case RprStatus.ERROR_ABORTED:
