@@ -115,7 +115,7 @@ namespace LANLETRA.ProRender.Common
             bool flipX, bool flipY)
         {
             // When both flags are set, every row is visited, but only the left half of each row
-            // plus the middle column. Each visit swaps pixel (x,y) with (endX-x, endY-y).
+            // plus, for rows in the upper half, the middle column. Each visit swaps pixel (x,y) with (endX-x, endY-y).
             var endX = width - 1;
             var endY = height - 1;
             if (flipX && flipY)
@@ -124,9 +124,9 @@ namespace LANLETRA.ProRender.Common
                 {
                     var start = y * width;
                     var end = (endY - y) * width;
-                    // The middle pixel of an odd width is included and swapped with itself, so it
-                    // still reaches dst when dst is a separate array.
-                    for (var x = 0; x < width / 2 + width % 2; x++)
+                    // The middle column of an odd width is swapped only from the upper half of the
+                    // rows, so each pair is swapped once and still reaches dst when dst is a separate array.
+                    for (var x = 0; x < width / 2 + (width % 2 != 0 && y <= endY - y ? 1 : 0); x++)
                     {
                         SwapImagePixels(src,
                             dst,
