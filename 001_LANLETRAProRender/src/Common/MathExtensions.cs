@@ -157,7 +157,7 @@ namespace LANLETRA.ProRender.Common
             }
             else
             {
-                crossProduct = Vector3.Cross(u, v);
+                crossProduct = Vector3.Normalize(Vector3.Cross(u, v));
                 angle = (float)Math.Acos(dotProduct);
             }
 
@@ -303,7 +303,7 @@ namespace LANLETRA.ProRender.Common
                 var p0 = Vector3.Transform(triangleMesh.Object.Vertices[v0].ToSystemNumericsVector3(), transform);
                 var p1 = Vector3.Transform(triangleMesh.Object.Vertices[v1].ToSystemNumericsVector3(), transform);
                 var p2 = Vector3.Transform(triangleMesh.Object.Vertices[v2].ToSystemNumericsVector3(), transform);
-                return (subtotal + Vector3.Cross(p1 - p0, p2 - p0).Length());    // return local subtotal
+                return (subtotal + 0.5f * Vector3.Cross(p1 - p0, p2 - p0).Length());    // return local subtotal
             },
             subtotal =>
             {
