@@ -560,6 +560,7 @@ namespace LANLETRA.ProRender.RadeonProRender
                         {
                             RprLog.Error($"Can't get pointers for objects, {type}");
                             RprLog.Error(x);
+                            count = 0;
                         }
 
                         // Delete leaked objects
