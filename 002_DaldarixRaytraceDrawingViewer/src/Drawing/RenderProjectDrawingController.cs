@@ -284,10 +284,11 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
                     CancelDelayedAccumulatedRaster();
                     CurrentAccumulationFrame = 0;
                     // Unlike the rendering branch, blending makes no exception for selection
-                    // changes. An unchanged frame count always skips the draw, and the self-queued
-                    // frame at the end of the method retries.
+                    // changes. An unchanged frame count always skips the draw and queues another
+                    // frame to retry, as the end of the method does after a blended draw.
                     if (copiedRenderTarget == null || copiedRenderTarget.FrameCount < 0 || copiedRenderTarget.FrameCount == staleFrameCount)
                     {
+                        frameQueueing.QueueFrameFor(this);
                         return;
                     }
 
