@@ -342,17 +342,23 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
                         // example, acquiring with 4 releases and stores 5, so the next holder of
                         // the texture must wait on 5.
                         long key = (long)this.targetProvider.RenderTargetBuffer.GetMutexAcquire(this.canvasIndex, this.layerIndex);
-                        KeyedMutex mutex = srcTexture.QueryInterface<KeyedMutex>();
+                        using (KeyedMutex mutex = srcTexture.QueryInterface<KeyedMutex>())
 
                         // The wait is at most 100 ms. On a timeout lastFrameCount is not advanced,
                         // so the next BuildTexture call still sees an older frame and tries the
                         // copy again.
                         if (mutex.Acquire(key, 100) == SharpDX.Result.Ok)
                         {
-                            deviceContext.ImmediateContext.CopyResource(srcTexture, this.texture);
-                            key++;
-                            mutex.Release(key);
-                            this.targetProvider.RenderTargetBuffer.SetMutexAcquire((ulong)key, this.canvasIndex, this.layerIndex);
+                            try
+                            {
+                                deviceContext.ImmediateContext.CopyResource(srcTexture, this.texture);
+                            }
+                            finally
+                            {
+                                key++;
+                                mutex.Release(key);
+                                this.targetProvider.RenderTargetBuffer.SetMutexAcquire((ulong)key, this.canvasIndex, this.layerIndex);
+                            }
                             this.lastFrameCount = this.targetProvider.FrameCount;
 
                             if (this.PixelFormat == (int)PixelFormats.R32G32B32A32_Float)
@@ -387,7 +393,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
                                     {
                                         for (int j = 0; j < stagingTexture.Description.Width; ++j)
                                         {
-                                            float val = *(float*)((int*)box.DataPointer.ToPointer() + i * stagingTexture.Description.Width + j);
+                                            float val = *(float*)((byte*)box.DataPointer.ToPointer() + i * box.RowPitch + j * 4 * sizeof(float));
                                             if (val != 0 && val < spervoid)
                                             {
                                                 if (val > max)
@@ -451,6 +457,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
             }
 
             deviceContext.ImmediateContext.PixelShader.SetSampler(samplerslot, sampler);
+            sampler.Dispose();
             deviceContext.ImmediateContext.PixelShader.SetShaderResource(textureunit, this.textureView);
         }
 
