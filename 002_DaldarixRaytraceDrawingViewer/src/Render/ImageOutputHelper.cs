@@ -114,11 +114,11 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Render
                 Marshal.Copy(target.GetData(), toRet, 0, target.Width * target.Height * 4);
             }
 
-            for (var y = 0; y < (target.Height / 2); y++)
+            for (var y = 0; y < ((target.Height + 1) / 2); y++)
             {
                 var first = y * target.Width * 4;
                 // Mirror row of first; rows y and Height-1-y are exchanged in one pass, so the
-                // loop only walks the top half.
+                // loop only walks the top half plus any middle row.
                 var last = (target.Height - 1 - y) * target.Width * 4;
                 for (var x = 0; x < (target.Width * 4); x += 4)
                 {
