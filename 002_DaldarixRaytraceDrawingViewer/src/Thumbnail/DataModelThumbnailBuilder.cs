@@ -248,6 +248,8 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Thumbnail
             {
                 var size = new System.Windows.Size(128, 128);
                 BitmapImage thumbnail = BuildThumbnailForTextureNode(((IDecalDataModel)dataModel).Texture as IInventoryTextureDataModel, size, progressState);
+                if (thumbnail == null)
+                    return null;
                 return ApplyDecalOverlay(dataModel as IDecalDataModel, thumbnail);
             }
             else if (dataModel is IBackgroundDataModel)
@@ -358,11 +360,12 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Thumbnail
                 // if we don't have a frame list, we fake it with the same texture,
                 // refreshing at 25/second
                 int time = (int)Math.Min(MAX_PLAYBACK_TIME, docVideoDataModel.Duration);
-                // One placeholder per 1/25 s, capped at MAX_PLAYBACK_TIME seconds. For example,
-                // Duration 4.6 gives int 4, so 100 entries; Duration 30 gives 250 entries. Both
-                // lists get the same count so that indexes line up.
-                docVideoDataModel.FramesTextureInfoDictionary.AddRange(Enumerable.Repeat(animationVideoNode, 25 * time));
-                animVideoDataModel.FramesTextureInfoDictionary.AddRange(Enumerable.Repeat(animationVideoNode, 25 * time));
+                // One placeholder per 1/25 s, capped at MAX_PLAYBACK_TIME seconds, and at least one
+                // so that frame 0 exists. For example, Duration 4.6 gives int 4, so 100 entries;
+                // Duration 30 gives 250 entries; Duration 0.5 gives 1. Both lists get the same
+                // count so that indexes line up.
+                docVideoDataModel.FramesTextureInfoDictionary.AddRange(Enumerable.Repeat(animationVideoNode, Math.Max(1, 25 * time)));
+                animVideoDataModel.FramesTextureInfoDictionary.AddRange(Enumerable.Repeat(animationVideoNode, Math.Max(1, 25 * time)));
             }
 
             DateTime currentTime = DateTime.Now;
