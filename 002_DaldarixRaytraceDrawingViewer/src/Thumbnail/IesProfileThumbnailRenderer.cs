@@ -70,16 +70,16 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Thumbnail
                 return null;
             }
 
-            // Stored before ConstructScene runs, because scene construction reads the light's
-            // asset handle to find its profile file.
-            lightDataModel = (ILightDataModel)dataModel;
-
             IRendererApi rendererApi = RendererApiProvider.RendererApi;
 
             // Serialises scene construction and rendering, since all calls share one scene, one
             // render target and the lightDataModel field.
             lock (_lock)
             {
+                // Stored before ConstructScene runs, because scene construction reads the light's
+                // asset handle to find its profile file.
+                lightDataModel = (ILightDataModel)dataModel;
+
                 if (!lightSceneCreated)
                 {
                     // Set before construction, so if ConstructScene throws, later calls do not
