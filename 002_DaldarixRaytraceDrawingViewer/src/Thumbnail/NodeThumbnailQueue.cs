@@ -35,6 +35,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Thumbnail
         private readonly IIdleManager idleManager;
         private readonly IAnimationDataProvider animationDataProvider;
         private readonly object _lock = new object();
+        private readonly object _queueLock = new object();
         private Timer timer;
 
         public NodeThumbnailQueue(
@@ -73,16 +74,19 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Thumbnail
                 return false;
             }
 
-            queue.Enqueue(dm);
-
-            // The idle observer is registered only when the queue goes from empty to one item.
-            // DoNextThumbnail unregisters it once the queue empties, so the register and
-            // unregister calls stay paired.
-            if (queue.Count == 1)
+            lock (_queueLock)
             {
-                // The priority must match the one passed to UnregisterIdleObserver, which uses the
-                // same UseBackgroundRender test.
-                idleManager.RegisterIdleObserver(this, UseBackgroundRender ? DispatcherPriority.ApplicationIdle : DispatcherPriority.ContextIdle);
+                queue.Enqueue(dm);
+
+                // The idle observer is registered only when the queue goes from empty to one item.
+                // DoNextThumbnail unregisters it once the queue empties, so the register and
+                // unregister calls stay paired.
+                if (queue.Count == 1)
+                {
+                    // The priority must match the one passed to UnregisterIdleObserver, which uses the
+                    // same UseBackgroundRender test.
+                    idleManager.RegisterIdleObserver(this, UseBackgroundRender ? DispatcherPriority.ApplicationIdle : DispatcherPriority.ContextIdle);
+                }
             }
 
             return true;
@@ -105,13 +109,16 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Thumbnail
 
             IBaseDataModel dataModel = null;
 
-            if (queue.TryPeek(out var _tempDataModel))
+            lock (_queueLock)
             {
-                queue.TryDequeue(out dataModel);
-
-                if (queue.IsEmpty)
+                if (queue.TryPeek(out var _tempDataModel))
                 {
-                    idleManager.UnregisterIdleObserver(this, UseBackgroundRender ? DispatcherPriority.ApplicationIdle : DispatcherPriority.ContextIdle);
+                    queue.TryDequeue(out dataModel);
+
+                    if (queue.IsEmpty)
+                    {
+                        idleManager.UnregisterIdleObserver(this, UseBackgroundRender ? DispatcherPriority.ApplicationIdle : DispatcherPriority.ContextIdle);
+                    }
                 }
             }
 
