@@ -811,6 +811,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.View
             }
             DestroyRenderer();
             KillCluster(true);
+            e.SetResult(true);
         }
 
         private void DataChanged()
@@ -993,6 +994,11 @@ namespace Daldarix.Raytrace.Drawing.Viewer.View
                 SetViewOptions();
             }
             rendererApiProvider.RendererApi.RendererMutex.ReleaseMutex();
+            if (Renderer == null)
+            {
+                CurrentState = RenderingState.Idle;
+                return;
+            }
             // The invalidate flag is passed for this render only and then cleared. View options
             // are also re-sent above when it is set.
             Renderer.BeginRender(renderTargets.NormalModeTarget, _invalidateNextFrame);
@@ -1057,8 +1063,8 @@ namespace Daldarix.Raytrace.Drawing.Viewer.View
         {
             if (userSettings.RendererSelection == RenderingMethodEnum.Cluster)
             {
-                // If cluster setup fails, any running render is cancelled, but the method still
-                // goes on to create or validate the local renderer.
+                // If cluster setup fails, any running render is cancelled and nothing is created
+                // or validated; DoRender then goes idle when there is no renderer.
                 if (!await InitializeClusterFromUserSettings())
                 {
                     Renderer?.Cancel(false);
