@@ -60,6 +60,8 @@ namespace Daldarix.Raytrace.Drawing.Viewer.View
                     // before it is resized to the height GetNormalModeSize gives for that mode.
                     UpdateStereo();
                     UpdateSizes();
+                    UpdateToon();
+                    UpdatePostprocessing();
                     break;
                 case "Resolution":
                     UpdateStereo();
@@ -311,8 +313,12 @@ namespace Daldarix.Raytrace.Drawing.Viewer.View
 
         private void UpdatePostprocessing()
         {
-            // This is only called from InitializeTargets, after the target has been created. With
-            // no camera, PostProcessing is set to null.
+            // This does nothing while there is no target. With no camera, PostProcessing is set
+            // to null.
+            if (this.NormalModeTarget == null)
+            {
+                return;
+            }
             lock (this.NormalModeTarget)
             {
                 this.NormalModeTarget.PostProcessing = this.animationCurrents.CurrentCamera?.PostProcessingData;
