@@ -276,9 +276,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
             if (configuration.GpuDetectionEnabled)
             {
                 VizConfiguration.Configuration.GpuDevices = StellarCudaInfo.GetGPUList().ToList();
-                // Max throws InvalidOperationException on an empty sequence, so this branch
-                // requires GetGPUList to report at least one device.
-                int highestComputeCapability = VizConfiguration.Configuration.GpuDevices.Max(g => g.CudaComputeCapabilityMajor);
+                // An empty device list yields the default value, and the loop below then does nothing.
+                var highestComputeCapability = VizConfiguration.Configuration.GpuDevices.Select(g => g.CudaComputeCapabilityMajor).DefaultIfEmpty().Max();
 
                 // Only cards at the highest CUDA major capability stay enabled. For example, cards
                 // at 8, 8 and 7 leave the first two enabled and the third disabled.
