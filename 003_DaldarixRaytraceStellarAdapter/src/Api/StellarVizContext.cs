@@ -63,6 +63,11 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
 			FastModeUpscaling = Enum.IsDefined(typeof(StellarUpscaling), userSettings.UpscalingMode)
 				? (StellarUpscaling)userSettings.UpscalingMode
 				: StellarUpscaling.Default;
+
+			lock (PadLock)
+			{
+				_liveContexts++;
+			}
 		}
 
 		private Color3F _toonEdgeColor;
@@ -130,11 +135,19 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
 			{
 				// dispose managed state (managed objects)
 				_renderConfigs.ForEach(renderConfig => renderConfig?.Dispose());
-				// Meshes and Textures are static, so this disposes the caches shared by every
-				// context.
+				// Meshes and Textures are static and shared by every context, so they are disposed
+				// only when the last live context goes, and recreated lazily afterwards.
 				Scene.Dispose();
-				Meshes.Dispose();
-				Textures.Dispose();
+				lock (PadLock)
+				{
+					if (--_liveContexts == 0)
+					{
+						_meshes?.Dispose();
+						_meshes = null;
+						_textures?.Dispose();
+						_textures = null;
+					}
+				}
 			}
 			_disposed = true;
 		}
@@ -514,10 +527,12 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
 		}
 
 		/// <summary>
-		/// One lock guards lazy creation of all five shared caches; each is created once and shared
-		/// by all contexts.
+		/// One lock guards lazy creation of all five shared caches and the live-context count. The
+		/// caches are shared by all contexts; Meshes and Textures go with the last live context and
+		/// are created again on next use.
 		/// </summary>
 		private static readonly object PadLock = new();
+		private static int _liveContexts;
 		private static StellarVizImages _images;
 		private static StellarVizTextures _textures;
 		private static StellarVizIesProfiles _iesprofiles;
