@@ -201,10 +201,10 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
 					if (wait == null)
 						return;
 
-					// The loop blocks only when stopped, paused or on batched scheduling;
-					// otherwise it starts the next pass at once. Setting _paused here lets Cancel
-					// see that the thread has reached this wait.
-					if (Status == RendererStatus.Stopped || _pause || _batchedScheduling)
+					// The loop blocks when stopped, after an error, when paused or on batched
+					// scheduling; otherwise it starts the next pass at once. BeginRender wakes it.
+					// Setting _paused here lets Cancel see that the thread has reached this wait.
+					if (Status == RendererStatus.Stopped || Status == RendererStatus.Error || _pause || _batchedScheduling)
 					{
 						_paused = true;
 						wait.WaitOne();
@@ -268,6 +268,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
 				{
 					Log.ErrorFormat("Invalid RenderTarget");
 					LastError = new RendererException("Invalid RenderTarget");
+					Status = RendererStatus.Error;
 					return RenderResult.Error;
 				}
 
@@ -529,7 +530,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
 				var interval = Convert.ToSingle(value);
 				// Only the first driver receives the interval, and the second argument is twice
 				// the first: 0.5 gives 0.5 and 1.0.
-				_stellarRenderDrivers[0].SetUpdateInterval(interval, interval * 2);
+				if (_stellarRenderDrivers.Count > 0)
+					_stellarRenderDrivers[0].SetUpdateInterval(interval, interval * 2);
 			}
 			else if (name.Equals("frame_dependent_motion_blur", StringComparison.InvariantCultureIgnoreCase))
 			{
