@@ -64,7 +64,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
 		{
 			// _height holds all layers stacked, so this is one layer. Example: 1080 rows at level
 			// 2 with 3 layers gives _height 1620 and Height 540.
-			get { return _height / _layerCount; }
+			get { return _layerCount == 0 ? 0 : _height / _layerCount; }
 			private set { _height = value; }
 		}
 
