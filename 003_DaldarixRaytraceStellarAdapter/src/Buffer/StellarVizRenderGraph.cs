@@ -66,6 +66,7 @@ public class StellarVizRenderGraph : StellarVizItem<StellarRenderGraph>
         if(disposing)
         {
             DisposeBuffersAndBindings();
+            _renderGraphCanvases?.OfType<IDisposable>().ToList().ForEach(canvas => canvas.Dispose());
             Handle.Dispose();
         }
 
