@@ -116,11 +116,14 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                 var vignette = graph.Steps.OfType<StellarVignettingStep>().Single();
                 var bloom = graph.Steps.OfType<StellarArtisticBloomStep>().Single();
 
-                // Camera: brightness 2, saturation 0.5, vignette 0.4, focal length 0.05, bloom defaults.
+                // Camera: brightness 2, saturation 0.5, vignette 0.4, focal length 0.05, bloom defaults
+                // (1, 0.01, 1), scaled as a later assignment scales them.
                 Assert.Equal(2f, exposure.Brightness);
                 Assert.Equal(0.65f, tonemap.Saturation, 5);
                 Assert.Equal((0.5f, 0.05f, 0.024f), (vignette.Power, vignette.FocalLength, vignette.SensorHeight));
-                Assert.Equal((1f, 0.01f, 1f), (bloom.Threshold, bloom.Radius, bloom.Intensity));
+                Assert.Equal(1.22f, bloom.Threshold, 5);
+                Assert.Equal(0.0013f, bloom.Radius, 5);
+                Assert.Equal(0.61f, bloom.Intensity, 5);
                 Assert.Equal(2.2f, graph.Steps.OfType<StellarGammaCorrectionStep>().Single().Gamma);
 
                 target.PostProcessing = new CameraPostprocessingData

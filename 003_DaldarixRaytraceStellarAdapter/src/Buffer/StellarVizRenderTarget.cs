@@ -74,13 +74,16 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
             BackplateTextureName = _context.Scene.CurrentCamera(0)?.Attributes.GetString("env_backplate");
             BackplateFillBackground = _context.Scene.CurrentCamera(0)?.Attributes.GetBool("env_fillBackground") ?? false;
             // PostProcessing here is still the default instance, because the context's clone is
-            // assigned a few lines below.
-            AffectGeometryOnlyEnabled = PostProcessing.Enabled
+            // assigned a few lines below, so the context's settings are read directly when present.
+            AffectGeometryOnlyEnabled = (_context.CameraPostProcessingData ?? PostProcessing).Enabled
                 && !string.IsNullOrEmpty(BackplateTextureName)
                 && !_context.Scene.CurrentCamera(0).VizCamera.BackplateLensEffectsEnabled;
             if (_context.CameraPostProcessingData != null)
             {
                 _postprocessingData = (CameraPostprocessingData)_context.CameraPostProcessingData.Clone();
+                _postprocessingData.BloomIntensity *= MAGIC_FACTOR_BLOOM_INTENSITY;
+                _postprocessingData.BloomRadius *= MAGIC_FACTOR_BLOOM_RADIUS;
+                _postprocessingData.BloomThreshold *= MAGIC_FACTOR_BLOOM_THRESHOLD;
             }
 
             _buffer = new StellarVizRenderTargetBuffer();
@@ -393,7 +396,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
 
             var backplateFillsBackground = _context.Scene.CurrentCamera(0)?.Attributes.GetBool("env_fillBackground") ?? false;
 
-            var affectGeometryOnlyEnabled = PostProcessing.Enabled
+            var affectGeometryOnlyEnabled = postProcessing.Enabled
                 && !string.IsNullOrEmpty(backplateTextureName)
                 && !_context.Scene.CurrentCamera(0).VizCamera.BackplateLensEffectsEnabled;
 
