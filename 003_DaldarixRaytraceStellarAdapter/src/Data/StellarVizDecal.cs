@@ -91,7 +91,7 @@ public class StellarVizDecal : StellarVizSceneItemTransformable<StellarDecal>, I
             // Clearing the material first unregisters this decal so the material stops calling
             // UpdateMaterial on a disposed handle.
             DecalMaterial = null;
-            Handle.Dispose();
+            Handle?.Dispose();
             _shaders.InvokeShaderDataChanged -= ShaderDataChanged;
             _materials.MaterialAdded -= MaterialAdded;
         }
@@ -103,7 +103,7 @@ public class StellarVizDecal : StellarVizSceneItemTransformable<StellarDecal>, I
     {
         Float3 min, max;
         // Without a "material" entry no handle is created here, so Clip further down needs a
-        // Handle from an earlier call.
+        // Handle from an earlier call and is skipped otherwise.
         if (DecalData.HasEntry("material"))
         {
             var material = _materials.Get(DecalData.GetString("material"));
@@ -141,6 +141,9 @@ public class StellarVizDecal : StellarVizSceneItemTransformable<StellarDecal>, I
         // Y and Z are swapped, e.g. (-2, 2, -1) becomes (-2, -1, 2).
         max = new Float3(max.X, max.Z, max.Y);
 
+        if (Handle is null)
+            return;
+
         Handle.Clip(min, max);
 
         UpdateUVs();
@@ -153,6 +156,9 @@ public class StellarVizDecal : StellarVizSceneItemTransformable<StellarDecal>, I
         // ignored.
         if (!shader.Name.Equals(DecalData.CoordinateProjectionReference) &&
             !shader.Name.Equals(DecalData.ProjectionReference)) return;
+
+        if (Handle is null || DecalMaterial is null)
+            return;
 
         UpdateUVs();
     }
@@ -171,7 +177,8 @@ public class StellarVizDecal : StellarVizSceneItemTransformable<StellarDecal>, I
         // reassign.
         _assignUpdatedMaterial = false;
         DecalMaterial = _materials.Get(materialName);
-        UpdateMaterial();
+        SendData();
+        WorldTransformChanged();
     }
 
     private void UpdateUVs()
@@ -234,6 +241,10 @@ public class StellarVizDecal : StellarVizSceneItemTransformable<StellarDecal>, I
 
     public override unsafe void WorldTransformChanged()
     {
+        // A decal whose material is not resolved yet has no Handle to move.
+        if (Handle is null)
+            return;
+
         // Recomputes the projector from the current Position and the projection shader's transform
         // each time the item moves.
         var matrix = _shaders.Get(DecalData.ProjectionReference).FunctionData.GetMatrix44("transform");
