@@ -82,10 +82,12 @@ public class StellarVizDistilledPbrMaterial : StellarVizPbrMaterial
             }
 
             // request for material full path from distilled mdl cache e.g. resource://::rpt::Metal::Steel::Brushed::Silver => resource://::rpt::Metal::Steel::Brushed::Silver_8c8f51cff9de8100edba584863eb0b45
-            var distilledMdlMatFullNameSplits = StellarVizContext.MaterialGraphCache.Keys.FirstOrDefault(k => k.Contains(module + "::" + moduleSplits[moduleSplits.Length - 1])).Split(new[] { "::" }, StringSplitOptions.RemoveEmptyEntries); 
+            var distilledMdlMatFullNameSplits = StellarVizContext.MaterialGraphCache.Keys.FirstOrDefault(k => k.Contains(module + "::" + moduleSplits[moduleSplits.Length - 1]))?.Split(new[] { "::" }, StringSplitOptions.RemoveEmptyEntries); 
             try
             {
                 // retrieve distilled material
+                if (distilledMdlMatFullNameSplits == null)
+                    throw new InvalidOperationException($"No distilled material found for {module + @"::" + moduleSplits[moduleSplits.Length - 1]}");
                 Handle = StellarVizScene.StellarScene.DistillMdlMaterial(module, distilledMdlMatFullNameSplits[distilledMdlMatFullNameSplits.Length - 1]??"", StellarVizContext.ShaderPaths, 512);
             }
             catch (Exception e)
