@@ -47,7 +47,7 @@ public class StellarVizGround : StellarVizSceneItemTransformable<StellarGround>
         if (changedList.Contains("env_enableGroundShadow") && options.HasEntry("env_enableGroundShadow"))
         {
             _visible = options.GetBool("env_enableGroundShadow");
-            Handle.SetVisibilty(_visible);
+            UpdateVisibility();
         }
 
         if (changedList.Contains("env_fadedGround") && options.HasEntry("env_fadedGround"))
