@@ -203,8 +203,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                 return;
 
             // A new mesh needs a new native shape: decals and material are dropped, the handle
-            // recreated, and visibility, fade, transform and attributes sent again, which also
-            // reattaches material and decals.
+            // recreated, and visibility, fade, transform, motion keyframes and attributes sent
+            // again, which also reattaches material and decals.
             FlushDecals();
             ShapeMaterial = null;
             Handle.Dispose();
@@ -214,6 +214,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
             Handle.SetVisibilty(_visible);
             Handle.SetFaded(_faded);
             WorldTransformChanged();
+            MotionTransformsChanged();
             AttributesChanged();
         }
 
@@ -263,7 +264,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                     ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Color, transformMatrix, true);
                     ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Emission, transformMatrix, true);
                     ShapeMaterial?.UpdateBlendTextureUVMatrix(TextureChannel.Normal, transformMatrix, true);
-                    if (ShapeMaterial.Material?.UserMaterial is DsPbrMaterial dsPbrMaterial)
+                    if (ShapeMaterial?.Material?.UserMaterial is DsPbrMaterial dsPbrMaterial)
                     {
                         foreach (var materialParameter in dsPbrMaterial.MaterialParameterItemList)
                         {
@@ -271,7 +272,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                         }
                     }
 
-                    if (ShapeMaterial.HookedMaterial?.Material?.UserMaterial is DsPbrMaterial hookedDsPbrMaterial)
+                    if (ShapeMaterial?.HookedMaterial?.Material?.UserMaterial is DsPbrMaterial hookedDsPbrMaterial)
                     {
                         foreach (var materialParameter in hookedDsPbrMaterial.MaterialParameterItemList)
                         {
