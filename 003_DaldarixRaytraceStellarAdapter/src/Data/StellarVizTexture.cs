@@ -125,6 +125,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
 
         public void UpdateNormalTexture()
         {
+            NormalTexture?.Dispose();
             NormalTexture = new StellarVizNormalTexture(this);
         }
 
