@@ -32,6 +32,12 @@ namespace Daldarix.Exchange.PluginHost
 			}
 			foreach (PlugInToken importerToken in PlugInStore.GetLoadedPlugins(typeof(ISceneImporter)))
 			{
+			    if (ImporterService.Hosts.Any(h => (h.State == CommunicationState.Opened || h.State == CommunicationState.Opening)
+			        && h.SingletonInstance is ImporterService
+			        && ((ImporterService)h.SingletonInstance).Importer.GetType() == importerToken.Type))
+			    {
+			        continue;
+			    }
 			    ImporterService.CreateAndStartNewService(importerToken.CreateInstance<ISceneImporter>());
 			}
 			return true;
