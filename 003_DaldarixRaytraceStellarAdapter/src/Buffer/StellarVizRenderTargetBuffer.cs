@@ -34,7 +34,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
             // _height holds the per-layer height times the layer count, as SetStats sets it, so
             // dividing gives one layer's height. Example: target height 1080, descaling 2, 3
             // layers gives _height 1620 and Height 540.
-            get => _height / _layerCount;
+            get => _layerCount == 0 ? 0 : _height / _layerCount;
             private set => _height = value;
         }
 
