@@ -288,8 +288,11 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
 							};
 
 							var t = new Texture2D(deviceContext.DeviceContext.Device, desc);
-							nint handle = t.QueryInterface<Resource1>()
-								.CreateSharedHandle(null, SharedResourceFlags.Read | SharedResourceFlags.Write);
+							nint handle;
+							using (var resource = t.QueryInterface<Resource1>())
+							{
+								handle = resource.CreateSharedHandle(null, SharedResourceFlags.Read | SharedResourceFlags.Write);
+							}
 							buffer.CreateGPUInteropBuffer(((IntPtr)handle).ToPointer());
 
 							_data[i][j][k - 1] = t;
