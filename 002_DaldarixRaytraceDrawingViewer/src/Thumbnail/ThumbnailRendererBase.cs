@@ -185,10 +185,18 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Thumbnail
                 lock (buffer.GetMutexLockObject())
                 {
                     var mutexValue = (long)buffer.GetMutexAcquire();
-                    var keyedMutex = surface.QueryInterface<KeyedMutex>();
-                    keyedMutex.Acquire(mutexValue, int.MaxValue);
-                    img = device.Get<SurfaceToBitmap>().ConvertGPUSurfaceToBitmapImage(surface);
-                    keyedMutex.Release(++mutexValue);
+                    using (var keyedMutex = surface.QueryInterface<KeyedMutex>())
+                    {
+                        keyedMutex.Acquire(mutexValue, int.MaxValue);
+                        try
+                        {
+                            img = device.Get<SurfaceToBitmap>().ConvertGPUSurfaceToBitmapImage(surface);
+                        }
+                        finally
+                        {
+                            keyedMutex.Release(++mutexValue);
+                        }
+                    }
                 }
             }
 
