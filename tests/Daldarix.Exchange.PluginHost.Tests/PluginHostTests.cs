@@ -111,6 +111,18 @@ namespace Daldarix.Exchange.PluginHost.Tests
             Assert.Equal("default", Assert.Single(Call(() => importer.FetchTree()).Children).Name);
         }
 
+        [Fact]
+        public void LoadingThePluginAgainKeepsTheRunningImporter()
+        {
+            var importer = StartImporter();
+            Assert.True(Call(() => importer.Load(Write("one.obj", "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n"), new MeshRefinementData())));
+
+            Assert.True(Call(() => _host.Admin.LoadPlugin(_plugin)), _host.Output);
+            var again = _host.Connect<IImporterService>(RemotePluginConsts.BINDING_IMPORTER, "ImporterServices/ObjSceneImporter");
+            Assert.Equal("default", Assert.Single(Call(() => again.FetchTree()).Children).Name);
+            Assert.Equal("default", Assert.Single(Call(() => importer.FetchTree()).Children).Name);
+        }
+
         private IImporterService StartImporter()
         {
             _host = new HostProcess(Process.GetCurrentProcess().Id);

@@ -48,6 +48,10 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Tests
             Assert.Equal(new byte[] { 3, 2, 1, 4, 7, 6, 5, 8, 11, 10, 9, 12, 15, 14, 13, 16 }, ImageOutputHelper.ConvertIntPtrToBytesAndFlipRB(target));
             Assert.Equal(new byte[] { 11, 10, 9, 255, 15, 14, 13, 255, 3, 2, 1, 255, 7, 6, 5, 255 },
                          ImageOutputHelper.ConvertIntPtrToBytesAndFlipVerticallyAndSwapRBAndMakeOpaque(target));
+            // The middle row of an odd height is swapped and made opaque too.
+            var odd = new MemoryTarget(1, 3).Add(RenderLayers.Beauty, PixelFormats.Rgba_Fm, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 });
+            Assert.Equal(new byte[] { 11, 10, 9, 255, 7, 6, 5, 255, 3, 2, 1, 255 },
+                         ImageOutputHelper.ConvertIntPtrToBytesAndFlipVerticallyAndSwapRBAndMakeOpaque(odd));
 
             var hdr = new MemoryTarget(1, 1) { IsHdr = true }.Add(RenderLayers.Beauty, PixelFormats.Rgba_32F, 1f, 0.5f, 0f, 2f);
             Assert.Equal(new byte[] { 0, 128, 255, 255 }, ImageOutputHelper.ConvertIntPtrToBytesAndFlipRB(hdr));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Currents;
+using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.ObjectPanarchy.Panarchy;
@@ -61,6 +62,14 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Tests
 
             targets.Shutdown();
             Assert.Null(targets.NormalModeTarget);
+        }
+
+        [Fact]
+        public void SwitchingTheCameraTakesItsToonSettings()
+        {
+            currents.CurrentCamera = new CameraModel { ToonDetailLevel = 3f, ToonBaseCanvas = RenderLayers.Shadow };
+            Assert.Equal(3f, targets.NormalModeTarget.ToonDetailLevel);
+            Assert.Equal(RenderLayers.Shadow, targets.NormalModeTarget.ToonBaseCanvas);
         }
 
         [Fact]

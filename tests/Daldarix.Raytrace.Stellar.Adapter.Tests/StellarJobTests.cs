@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Daldarix.Common.Base.Renderer;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
@@ -122,6 +123,34 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                     Assert.True(shape.HasCutPlaneCaps);
                     Assert.Equal(new Float3(1f, 0f, 0f), ((StellarSpectrumParam)shape.FillingMaterial.Params["albedo"]).Value);
                 });
+            }
+        }
+
+        [Fact]
+        public void S2_ADecalWhoseMaterialIsDeclaredLaterGetsItWhenItArrives()
+        {
+            using (var s = new StellarTestScene("s2late"))
+            {
+                s.Declare(tx =>
+                {
+                    s.DeclareMaterial(tx, "red", new PbrMaterial());
+                    tx.DeclareShader(s.N("proj"), Function("transform", Matrix44.Identity));
+                    tx.DeclareShader(s.N("coord"), Function("projection_type", 0));
+                    var decal = new Decal
+                    {
+                        ProjectionReference = s.N("proj"), CoordinateProjectionReference = s.N("coord"),
+                        BoundsMin = new Float3(-4f, -3f, -8f), BoundsMax = new Float3(4f, 3f, 8f)
+                    };
+                    decal.AssignAttribute("material", s.N("sticker"));
+                    tx.DeclareDecal(s.N("decal"), decal);
+                    s.Place(tx, "decal_inst", s.N("decal"));
+                    s.DeclareMesh(tx, "mesh", "red", ("decals", new[] { s.N("decal_inst") }));
+                    s.DeclareMaterial(tx, "sticker", new MatteMaterial { DiffuseColor = new Color3F(1f, 1f, 0f) });
+                });
+
+                var decalHandle = s.Scene.StellarScene.Objects.OfType<StellarDecal>().Single();
+                Assert.Equal(new Float3(-1f, -2f, -3f), decalHandle.ClipMin);
+                Assert.Equal(new Float3(1f, 1f, 0f), ((StellarSpectrumParam)decalHandle.Material.Params["albedo"]).Value);
             }
         }
 
@@ -245,6 +274,15 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                     Assert.True(renderer.BeginRender(target, true));
                     Assert.Equal(3, NextRun(results).Length);
                     AssertColor(0.4f, 0.3f, 0.2f, 1f, Pixel(target));
+
+                    // An invalid target ends the pass in Error, and the thread waits for the next
+                    // BeginRender instead of repeating the error.
+                    Assert.True(renderer.BeginRender(null, true));
+                    Take(results, RenderResult.Error);
+                    Thread.Sleep(300);
+                    Assert.True(results.Count <= 1, results.Count + " frames after the error");
+                    Assert.True(renderer.BeginRender(target, true));
+                    Assert.Equal(3, NextRun(results).Length);
 
                     renderer.Cancel(false);
                     Assert.Contains(RenderResult.Cancelled, Take(results, RenderResult.Cancelled));

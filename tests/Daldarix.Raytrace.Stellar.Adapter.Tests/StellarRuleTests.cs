@@ -151,6 +151,27 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
         }
 
         [Fact]
+        public void TheNextApiGetsItsOwnMeshesWhenTheLastContextIsGone()
+        {
+            StellarVizMesh first = null;
+            for (var round = 0; round < 2; round++)
+            {
+                using (var s = new StellarTestScene("cache"))
+                {
+                    s.Declare(tx =>
+                    {
+                        s.DeclareMaterial(tx, "red", new PbrMaterial());
+                        s.DeclareMesh(tx, "mesh", "red");
+                    });
+                    var mesh = s.Scene.Meshes.Get(s.N("mesh"));
+                    Assert.NotSame(first, mesh);
+                    Assert.False(mesh.Disposed);
+                    first = mesh;
+                }
+            }
+        }
+
+        [Fact]
         public void CameraTypeFollowsTheLensAndIsRebuiltOnlyWhenItChanges()
         {
             using (var s = new StellarTestScene("cameras"))

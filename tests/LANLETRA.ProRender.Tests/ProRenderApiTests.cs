@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Reflection;
+using System.Threading;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Renderer;
 using Daldarix.Common.Base.Types;
@@ -138,6 +139,14 @@ namespace LANLETRA.ProRender.Tests
                 renderer.Render(target, false);
 
                 Assert.Equal(new byte[] { 255, 153, 51, 255 }, ProRenderScene.Pixels(target).Take(4));
+
+                // An invalid target ends the render in Error, so the next queued render is taken.
+                Assert.Equal(RenderResult.Error, renderer.Render(null, false));
+                Assert.Equal(RendererStatus.Error, renderer.Status);
+                var frame = new ManualResetEventSlim();
+                renderer.FrameReady += (sender, e) => frame.Set();
+                Assert.True(renderer.BeginRender(target, false));
+                Assert.True(frame.Wait(TimeSpan.FromSeconds(10)));
             }
         }
 
