@@ -138,12 +138,12 @@ namespace LANLETRA.ProRender.Adapter
 
             // The position length plus a small constant, divided by 10000, sets how far along the
             // epsilon range to go; a camera 100 units from the origin gives about 0.01.
-            var mps = (cam.GetPosition().Length() + 0.019998001f) / 10000f;
+            var distanceFactor = (cam.GetPosition().Length() + 0.019998001f) / 10000f;
             // Lerp alone does not bound the result when the position lies beyond 10000 units,
             // hence the clamp that follows.
-            var vlen = MathExtensions.Lerp(1e-5f, 1e-1f, mps);
+            var epsilon = MathExtensions.Lerp(1e-5f, 1e-1f, distanceFactor);
             // The epsilon always stays between 1e-5 and 1e-1 for perspective cameras.
-            Context.Rpr.SetRayCastEpsilon(vlen.Clamp(1e-5f, 1e-1f));
+            Context.Rpr.SetRayCastEpsilon(epsilon.Clamp(1e-5f, 1e-1f));
         }
 
         /// <summary>
@@ -343,7 +343,7 @@ namespace LANLETRA.ProRender.Adapter
                             Context.Rpr.SetIterations(1);
 
                             RprPpVkFence lastFence = null;
-                            for (int iii = 0; iii < iterationsPerCall && pieceStatus == RprStatus.SUCCESS; ++iii)
+                            for (int iteration = 0; iteration < iterationsPerCall && pieceStatus == RprStatus.SUCCESS; ++iteration)
                             {
                                 CheckIfAborted(ref pieceStatus);
                                 if (!CheckIfSuccess(pieceStatus))
@@ -382,28 +382,28 @@ namespace LANLETRA.ProRender.Adapter
                                 }
 
                                 // Use AOVs as inputs, so wait for aov semaphore to be signaled
-                                IntPtr pWaitSemaphoresPrHipAppRgnch;
+                                IntPtr waitSemaphore;
                                 // Intermediate iterations only wait for the AOVs; the last one
                                 // runs post-processing and waits on its semaphore instead.
-                                if ( iii < iterationsPerCall - 1)
+                                if ( iteration < iterationsPerCall - 1)
                                 {
-                                    pWaitSemaphoresPrHipAppRgnch = aovsReadySemaphore.Ptr;
+                                    waitSemaphore = aovsReadySemaphore.Ptr;
                                 }
                                 else
                                 {
                                     // Run post processing
-                                    pWaitSemaphoresPrHipAppRgnch = target.RunPostProcessing(0, Iterations + iterationsPerCall, aovsReadySemaphore).Ptr;
+                                    waitSemaphore = target.RunPostProcessing(0, Iterations + iterationsPerCall, aovsReadySemaphore).Ptr;
                                 }
 
-                                var pSignalSemaphoresArr = aovsReleasedSemaphore.Ptr;
+                                var signalSemaphore = aovsReleasedSemaphore.Ptr;
                                 unsafe
                                 {
                                     var submitInfo = new RprPp.RprPp.VkSubmitInfo
                                     {
                                         waitSemaphoreCount = 1,
-                                        pWaitSemaphores = new IntPtr(&pWaitSemaphoresPrHipAppRgnch),
+                                        pWaitSemaphores = new IntPtr(&waitSemaphore),
                                         signalSemaphoreCount = 1,
-                                        pSignalSemaphores = new IntPtr(&pSignalSemaphoresArr)
+                                        pSignalSemaphores = new IntPtr(&signalSemaphore)
                                     };
                                     Context.RprPp.Queue.Submit(submitInfo, curFence);
                                 }
