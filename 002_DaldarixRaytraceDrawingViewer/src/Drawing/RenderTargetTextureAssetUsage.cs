@@ -383,18 +383,19 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Drawing
                                 {
                                     deviceContext.ImmediateContext.CopyResource(this.texture, stagingTexture);
                                     DataBox box = deviceContext.ImmediateContext.MapSubresource(stagingTexture, 0, 0, MapMode.Read, SharpDX.Direct3D11.MapFlags.None, out var stream);
-                                    float spervoid = 3.4028233e+33f;
-                                    float min = spervoid;
-                                    float max = -spervoid;
-                                    // Zeros and values not below spervoid are left out of min and
-                                    // max. If every value is left out, min stays spervoid, max
-                                    // stays -spervoid, and DepthRange comes out negative.
+                                    float invalidThreshold = 3.4028233e+33f;
+                                    float min = invalidThreshold;
+                                    float max = -invalidThreshold;
+                                    // Zeros and values not below invalidThreshold are left out of
+                                    // min and max. If every value is left out, min stays
+                                    // invalidThreshold, max stays -invalidThreshold, and
+                                    // DepthRange comes out negative.
                                     for (int i = 0; i < stagingTexture.Description.Height; ++i)
                                     {
                                         for (int j = 0; j < stagingTexture.Description.Width; ++j)
                                         {
                                             float val = *(float*)((byte*)box.DataPointer.ToPointer() + i * box.RowPitch + j * 4 * sizeof(float));
-                                            if (val != 0 && val < spervoid)
+                                            if (val != 0 && val < invalidThreshold)
                                             {
                                                 if (val > max)
                                                 {
