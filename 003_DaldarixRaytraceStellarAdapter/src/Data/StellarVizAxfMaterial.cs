@@ -54,9 +54,9 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
 
             // The handle is loaded only once; a handle that already exists is reused and the map
             // is not consulted again.
-            if (Handle == null && StellarVizContext.ShaderToAxFFilesMap.TryGetValue(shaderName, out var axFfILENAME))
+            if (Handle == null && StellarVizContext.ShaderToAxFFilesMap.TryGetValue(shaderName, out var axfFileName))
             {
-                Handle = StellarVizScene.StellarScene.CreateAxF(axFfILENAME);
+                Handle = StellarVizScene.StellarScene.CreateAxF(axfFileName);
             }
 
             //sanity check
