@@ -159,8 +159,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
             Handle = StellarVizScene.StellarScene.CreatePBRMaterial();
 
             Color3F albedo = ShaderGraph.GetColor3F("albedo");
-            StellarSpectrumParam Ks = StellarVizScene.StellarScene.CreateSpectrumParam(albedo.R, albedo.G, albedo.B);
-            (Handle as StellarPBRMaterial)?.SetAlbedo(Ks);
+            StellarSpectrumParam Kd = StellarVizScene.StellarScene.CreateSpectrumParam(albedo.R, albedo.G, albedo.B);
+            (Handle as StellarPBRMaterial)?.SetAlbedo(Kd);
 
             Color3F specularTint = ShaderGraph.GetColor3F("specularTint");
             StellarSpectrumParam specularTintSpec = StellarVizScene.StellarScene.CreateSpectrumParam(specularTint.R, specularTint.G, specularTint.B);
@@ -179,12 +179,12 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
             StellarFloatParam Km = StellarVizScene.StellarScene.CreateFloatParam(metallicness);
             (Handle as StellarPBRMaterial)?.SetMetallic(Km);
 
-            float glossiness = ShaderGraph.GetFloat("roughness");
-            StellarFloatParam Kr = StellarVizScene.StellarScene.CreateFloatParam(glossiness);
+            float roughness = ShaderGraph.GetFloat("roughness");
+            StellarFloatParam Kr = StellarVizScene.StellarScene.CreateFloatParam(roughness);
             (Handle as StellarPBRMaterial)?.SetRoughness(Kr);
 
-            float opacity = ShaderGraph.GetFloat("transparency");
-            StellarFloatParam Kt = StellarVizScene.StellarScene.CreateFloatParam(opacity);
+            float transparency = ShaderGraph.GetFloat("transparency");
+            StellarFloatParam Kt = StellarVizScene.StellarScene.CreateFloatParam(transparency);
             (Handle as StellarPBRMaterial)?.SetTransparency(Kt);
 
             float clearcoat = ShaderGraph.GetFloat("clearcoat");
@@ -254,8 +254,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
             (Handle as StellarPBRMaterial)?.SetAlbedo(albedo);
 
             // PBR Specular: SpecularColor
-            StellarSpectrumParam spekular = StellarVizScene.StellarScene.CreateSpectrumParam(mdlMaterial.SpecularColor.R, mdlMaterial.SpecularColor.G, mdlMaterial.SpecularColor.B);
-            (Handle as StellarPBRMaterial)?.SetSpecularTint(spekular);
+            StellarSpectrumParam specularTint = StellarVizScene.StellarScene.CreateSpectrumParam(mdlMaterial.SpecularColor.R, mdlMaterial.SpecularColor.G, mdlMaterial.SpecularColor.B);
+            (Handle as StellarPBRMaterial)?.SetSpecularTint(specularTint);
 
             // PBR Specular Level: PbrSpecular
             StellarFloatParam specularity = StellarVizScene.StellarScene.CreateFloatParam(mdlMaterial.PbrSpecular);
@@ -279,8 +279,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
             (Handle as StellarPBRMaterial)?.SetCoating(clearcoat, clearcoatRoughness, clearcoatNormal);
 
             // PBR opacity: PbrTransparency
-            StellarFloatParam opacity = StellarVizScene.StellarScene.CreateFloatParam(mdlMaterial.PbrTransparency);
-            (Handle as StellarPBRMaterial)?.SetTransparency(opacity);
+            StellarFloatParam transparency = StellarVizScene.StellarScene.CreateFloatParam(mdlMaterial.PbrTransparency);
+            (Handle as StellarPBRMaterial)?.SetTransparency(transparency);
 
             // SubSurface color: SubSurfaceColor
             StellarSpectrum SSColor = StellarVizScene.StellarScene.CreateSpectrum(mdlMaterial.SubSurfaceColor.R, mdlMaterial.SubSurfaceColor.G, mdlMaterial.SubSurfaceColor.B);
@@ -1067,10 +1067,10 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                     return; // We skip cutout and diffuse on decal material
             }
 
-            var topDiffuseTextureDataOps = (TextureOperations)textureData.Operations;
+            var operations = (TextureOperations)textureData.Operations;
 
             // The stored UV matrix is transposed to match the layout that the engine expects.
-            UpdateTextureUVMatrix(channel, topDiffuseTextureDataOps.UvMatrix.Transpose(), false, textureData);
+            UpdateTextureUVMatrix(channel, operations.UvMatrix.Transpose(), false, textureData);
         }
 
         protected override void UpdateBlendTextureMapping(TextureChannel channel, TextureData textureData)
@@ -1080,9 +1080,9 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
 
         protected override void UpdateTextureMapping(string parameter, TextureData textureData)
         {
-            var topDiffuseTextureDataOps = (TextureOperations)textureData.Operations;
+            var operations = (TextureOperations)textureData.Operations;
 
-            UpdateTextureUVMatrix(parameter, topDiffuseTextureDataOps.UvMatrix.Transpose(), false, textureData);
+            UpdateTextureUVMatrix(parameter, operations.UvMatrix.Transpose(), false, textureData);
         }
 
         protected override void UpdateBlendTextureMapping(string parameter, TextureData textureData)
@@ -1134,7 +1134,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                         textureData = GetHookedMaterialTextureData(TextureChannel.BumpMap) ?? GetTextureData(TextureChannel.BumpMap);
                     }
 
-                    var topDiffuseTextureDataOps2 = (TextureOperations)textureData.Operations;
+                    var operations = (TextureOperations)textureData.Operations;
 
                     var textureShader = FindTextureLookupShader(TextureChannel.BumpMap, textureData);
                     if (textureData.IsDisplacement)
@@ -1142,7 +1142,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                         // Without a graph factor, the displacement scale is one tenth of the
                         // amplification, then halved for scalar maps. For example, amplification 5
                         // gives 0.5, then 0.25, which is sent as (0,0,0.25).
-                        var scaleFactor = new Color3F(topDiffuseTextureDataOps2.Amplification / 10.0f);
+                        var scaleFactor = new Color3F(operations.Amplification / 10.0f);
                         if (textureShader != null && textureShader.FunctionData.HasEntry("factor"))
                         {
                             var rawscaleFactor = textureShader.FunctionData.GetFloat("factor");
@@ -1167,9 +1167,9 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                         // A negative amplification flips both tangents and uses its magnitude. For
                         // example, -0.8 gives (-0.8,-0.8,1). Graph entries override each of these
                         // values on their own.
-                        bool flipu = topDiffuseTextureDataOps2.Amplification < 0;
-                        bool flipv = topDiffuseTextureDataOps2.Amplification < 0;
-                        float factor = Math.Abs(topDiffuseTextureDataOps2.Amplification);
+                        bool flipu = operations.Amplification < 0;
+                        bool flipv = operations.Amplification < 0;
+                        float factor = Math.Abs(operations.Amplification);
                         
                         if (textureShader != null)
                         {
@@ -1194,7 +1194,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                     {
                         // Height maps use unit XY and put the negated factor in Z. For example,
                         // factor 0.3 gives (1,1,-0.3).
-                        float factor = topDiffuseTextureDataOps2.Amplification;
+                        float factor = operations.Amplification;
 
                         if (textureShader != null)
                         {
@@ -1255,11 +1255,11 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                     textureData = GetHookedMaterialTextureData(parameter) ?? GetTextureData(parameter);
                 }
 
-                var topDiffuseTextureDataOps2 = (TextureOperations)textureData.Operations;
+                var operations = (TextureOperations)textureData.Operations;
 
                 var textureShader = FindTextureLookupShader(parameter);
                 {
-                    var scaleFactor = new Color3F(topDiffuseTextureDataOps2.Amplification / 10.0f);
+                    var scaleFactor = new Color3F(operations.Amplification / 10.0f);
                     if (textureShader != null && textureShader.FunctionData.HasEntry("factor"))
                     {
                         var rawscaleFactor = textureShader.FunctionData.GetFloat("factor");
@@ -1284,13 +1284,13 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                     textureData = GetHookedMaterialTextureData(parameter) ?? GetTextureData(parameter);
                 }
 
-                var topDiffuseTextureDataOps2 = (TextureOperations)textureData.Operations;
+                var operations = (TextureOperations)textureData.Operations;
 
                 var textureShader = FindTextureLookupShader(parameter);
                 {
-                    bool flipu = topDiffuseTextureDataOps2.Amplification < 0;
-                    bool flipv = topDiffuseTextureDataOps2.Amplification < 0;
-                    float factor = Math.Abs(topDiffuseTextureDataOps2.Amplification);
+                    bool flipu = operations.Amplification < 0;
+                    bool flipv = operations.Amplification < 0;
+                    float factor = Math.Abs(operations.Amplification);
 
                     if (textureShader != null)
                     {
