@@ -72,7 +72,7 @@ namespace LANLETRA.ProRender.Adapter
         protected virtual int CuttingPlanesLimit => int.MaxValue;
 
         readonly Dictionary<string, RprCamera> _cameras = new Dictionary<string, RprCamera>();
-        readonly Dictionary<string, RprImage> _backgroudnImages = new Dictionary<string, RprImage>();
+        readonly Dictionary<string, RprImage> _backplateImages = new Dictionary<string, RprImage>();
         readonly Dictionary<string, RprImage> _environmentImages = new Dictionary<string, RprImage>();
         readonly Dictionary<string, RprShapeBase> _shapes = new Dictionary<string, RprShapeBase>();
         readonly Dictionary<string, RprMaterial> _materials = new Dictionary<string, RprMaterial>();
@@ -265,11 +265,11 @@ namespace LANLETRA.ProRender.Adapter
                     {
                         if (vizObject is VizOptions)
                         {
-                            if (_backgroudnImages.TryGetValue(objectName, out var image))
+                            if (_backplateImages.TryGetValue(objectName, out var image))
                             {
                                 image.Dispose();
 
-                                _backgroudnImages.Remove(objectName);
+                                _backplateImages.Remove(objectName);
                             }
 
                             if (_environmentImages.TryGetValue(objectName, out image))
@@ -1611,12 +1611,12 @@ namespace LANLETRA.ProRender.Adapter
             RprImage backplateImage;
             if (needRecreateBackplateImage)
             {
-                if (_backgroudnImages.TryGetValue(vizOptions.Name, out backplateImage))
+                if (_backplateImages.TryGetValue(vizOptions.Name, out backplateImage))
                 {
                     backplateImage.Dispose();
                     backplateImage = null;
 
-                    _backgroudnImages.Remove(vizOptions.Name);
+                    _backplateImages.Remove(vizOptions.Name);
                 }
 
                 if (image != null)
@@ -1624,12 +1624,12 @@ namespace LANLETRA.ProRender.Adapter
                     backplateImage = _context.CreateRprImageForEnvironment(image, false, false, tileInFull, aspectRatio);
                     backplateImage.SetGamma(gamma);
 
-                    _backgroudnImages.Add(vizOptions.Name, backplateImage);
+                    _backplateImages.Add(vizOptions.Name, backplateImage);
                 }
             }
             else
             {
-                _backgroudnImages.TryGetValue(vizOptions.Name, out backplateImage);
+                _backplateImages.TryGetValue(vizOptions.Name, out backplateImage);
             }
 
             Color4F? notRefractiveBackgroundColor = null;
@@ -2569,7 +2569,7 @@ namespace LANLETRA.ProRender.Adapter
                     Delete(objectName);
                 }
 
-                foreach (var image in new[] { TextureImages.Values, _backgroudnImages.Values, _environmentImages.Values }.SelectMany(x => x))
+                foreach (var image in new[] { TextureImages.Values, _backplateImages.Values, _environmentImages.Values }.SelectMany(x => x))
                 {
                     image.Dispose();
                 }

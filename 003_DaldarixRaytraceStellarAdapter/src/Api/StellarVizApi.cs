@@ -792,8 +792,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
         /// <returns>The size of physical memory in bytes.</returns>
         public int GetPhysicalMemory()
         {
-            PerformanceCounter cpuCounter = new PerformanceCounter("Mono Memory", "Total Physical Memory");
-            return (int)cpuCounter.RawValue;
+            PerformanceCounter memoryCounter = new PerformanceCounter("Mono Memory", "Total Physical Memory");
+            return (int)memoryCounter.RawValue;
         }
 
         /// <summary>

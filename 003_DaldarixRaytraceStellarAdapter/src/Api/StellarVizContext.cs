@@ -760,15 +760,15 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
 
 		private StellarRenderFlags ParseStellarRenderFlags(StringCollection configOptions)
 		{
-			var racOptions = StellarRenderFlags.None;
-			if (configOptions == null) return racOptions;
+			var renderFlags = StellarRenderFlags.None;
+			if (configOptions == null) return renderFlags;
 			foreach (var stellarConfigOption in configOptions)
 			{
 				// Each entry must be an exact, case-sensitive flag name, or Enum.Parse throws.
 				// Entries are ORed together, and a null collection gives None.
-				racOptions |= (StellarRenderFlags)Enum.Parse(typeof(StellarRenderFlags), stellarConfigOption);
+				renderFlags |= (StellarRenderFlags)Enum.Parse(typeof(StellarRenderFlags), stellarConfigOption);
 			}
-			return racOptions;
+			return renderFlags;
 		}
 		
 		private StellarRenderConfigOptions ParseStellarRenderOptions(Common.Interfaces.System.IUserSettings settings)

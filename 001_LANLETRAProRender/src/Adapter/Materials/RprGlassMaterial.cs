@@ -36,9 +36,9 @@ namespace LANLETRA.ProRender.Adapter.Materials
             var refractionColor = vizMaterial.GlassColor.InvGamma();
             // One-sided glass is rendered as a thin surface; two-sided glass gets real IOR
             // refraction with absorption.
-            var isIndirect = !vizMaterial.TwoSidedRendering;
-            Uber.SetRefractionThinSurface(isIndirect ? 1U : 0U); //enable thin-lens approximation
-            if (isIndirect)
+            var isThinSurface = !vizMaterial.TwoSidedRendering;
+            Uber.SetRefractionThinSurface(isThinSurface ? 1U : 0U); //enable thin-lens approximation
+            if (isThinSurface)
             {
                 Uber.SetRefractionColor(refractionColor);
             }
