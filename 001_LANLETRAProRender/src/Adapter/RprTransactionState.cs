@@ -1287,8 +1287,8 @@ namespace LANLETRA.ProRender.Adapter
                 // An area of zero makes areaScale infinite. The caller has to make sure the mesh
                 // has some surface.
                 var areaScale = 1.0f / GetShapeArea(vizTriangleMesh, shapeBase);
-                var sceEmissionWeight = uniqueMaterial.ChildrenNodes.Mul(areaScale, uber.MaterialNode.GetInput(MaterialInput.UBER_EMISSION_COLOR));
-                uniqueMaterial.SetEmissionColor(sceEmissionWeight);
+                var scaledEmissionColor = uniqueMaterial.ChildrenNodes.Mul(areaScale, uber.MaterialNode.GetInput(MaterialInput.UBER_EMISSION_COLOR));
+                uniqueMaterial.SetEmissionColor(scaledEmissionColor);
             }
 
             if (decals.Any())

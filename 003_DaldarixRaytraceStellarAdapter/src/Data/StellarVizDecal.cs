@@ -30,10 +30,10 @@ public class StellarVizDecal : StellarVizSceneItemTransformable<StellarDecal>, I
     /// </summary>
     public Decal DecalData
     {
-        get { return _decalDatal; }
+        get { return _decalData; }
         private set
         {
-            _decalDatal = value;
+            _decalData = value;
             DecalDataChanged?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -277,7 +277,7 @@ public class StellarVizDecal : StellarVizSceneItemTransformable<StellarDecal>, I
 
     private readonly StellarVizShaders _shaders;
     private readonly StellarVizMaterials _materials;
-    private Decal _decalDatal;
+    private Decal _decalData;
     private StellarVizMaterial _decalMaterial;
     private bool _assignUpdatedMaterial;
 }

@@ -94,11 +94,11 @@ internal class RprMaterialChildrenNodes : Common.Disposable
     /// </summary>
     public RprBlendValueNode FresnelBlend(RprValue a, RprValue b, float fA, float fB)
     {
-        var d1 = InputLookup(MaterialNodeLookup.N);
-        var d2 = InputLookup(MaterialNodeLookup.INVEC);
+        var normal = InputLookup(MaterialNodeLookup.N);
+        var incomingDirection = InputLookup(MaterialNodeLookup.INVEC);
 
         // Abs makes the weight the same whichever side the normal faces the incoming ray.
-        var t0 = Sub(Color3F.White, Abs(Dot3(d1, d2)));
+        var t0 = Sub(Color3F.White, Abs(Dot3(normal, incomingDirection)));
         var range = fB - fA;
         // Remaps the 0..1 facing term into fA..fB, e.g. fA 0.2, fB 1 and a term of 0.5 give 0.6.
         var t1 = Add(Mul(t0, range), fA);
