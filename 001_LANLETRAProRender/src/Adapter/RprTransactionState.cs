@@ -2318,22 +2318,23 @@ namespace LANLETRA.ProRender.Adapter
                     case RprSpotLight vizRprSpotLight:
                         var angle = spread.Value / 2.0f;
                         var sphereArea = (float)Math.PI * areaSize * areaSize;
-                        // innerAngle is the fraction of the sphere covered by the cone: (1 − cos
-                        // half-angle) / 2. For a 90° spread it is (1 − cos 45°) / 2, about 0.146.
-                        var innerAngle = 2.0f * (float)Math.PI * (1.0f - (float)Math.Cos(angle)) / (4.0f * (float)Math.PI);
+                        // coneSphereFraction is the fraction of the sphere covered by the cone:
+                        // (1 − cos half-angle) / 2. For a 90° spread it is (1 − cos 45°) / 2, about
+                        // 0.146.
+                        var coneSphereFraction = 2.0f * (float)Math.PI * (1.0f - (float)Math.Cos(angle)) / (4.0f * (float)Math.PI);
 
-                        intensity /= innerAngle * ((float)Math.PI / sphereArea);
+                        intensity /= coneSphereFraction * ((float)Math.PI / sphereArea);
                         intensity /= areaSize + 1.0f;
 
                         // The inner cone is set to 80% of the half-angle. The outer cone is
                         // widened by (areaSize + 1) to mimic a soft source.
-                        var innerAngleFinally = angle * 0.8f;
+                        var innerAngle = angle * 0.8f;
                         angle *= (areaSize + 1.0f);
 
-                        vizRprSpotLight.GetConeShape(out float innerAngle2, out float outerAngle2);
-                        if (innerAngle2 != innerAngleFinally || outerAngle2 != angle)
+                        vizRprSpotLight.GetConeShape(out float currentInnerAngle, out float currentOuterAngle);
+                        if (currentInnerAngle != innerAngle || currentOuterAngle != angle)
                         {
-                            vizRprSpotLight.SetConeShape(innerAngleFinally, angle);
+                            vizRprSpotLight.SetConeShape(innerAngle, angle);
 
                             MarkDirtyIf(visibility);
                         }
