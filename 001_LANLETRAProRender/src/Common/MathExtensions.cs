@@ -161,8 +161,7 @@ namespace LANLETRA.ProRender.Common
                 angle = (float)Math.Acos(dotProduct);
             }
 
-            var rotation = Matrix4x4.CreateFromAxisAngle(crossProduct, angle);
-            return rotation;
+            return Matrix4x4.CreateFromAxisAngle(crossProduct, angle);
         }
 
         /// <summary>

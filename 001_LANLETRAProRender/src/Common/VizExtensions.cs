@@ -30,8 +30,7 @@ namespace LANLETRA.ProRender.Common
             var tileBottomLeft = new Int2(Math.Max(@this.WindowXL, 0), Math.Max(@this.WindowYL, 0));
             var tileTopRight = new Int2(Math.Min(@this.WindowXH, @this.ResolutionX - 1),
                 Math.Min(@this.WindowYH, @this.ResolutionY - 1));
-            var tile = new Tile {BL = tileBottomLeft, TR = tileTopRight};
-            return tile;
+            return new Tile {BL = tileBottomLeft, TR = tileTopRight};
         }
 
         /// <summary>

@@ -306,7 +306,7 @@ namespace LANLETRA.ProRender.RadeonProRender
                         // Vertex index inside the ring block is offset by 1 for the top pole;
                         // previous is the same longitude on the ring above.
                         int current = (int)(lon + (lat - 1) * hSegments + 1);
-                        int previous = (int)(current - hSegments);
+                        int previous = current - hSegments;
 
                         // At the last longitude, next and nextCurrent wrap to the first vertex of
                         // their ring.

@@ -217,7 +217,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
             // changed. If any graph cannot just reallocate its buffers on resize, a buffers-only
             // request is raised to a full rebuild.
             if (_renderGraphs.Count > 0
-                && (_renderGraphs[1][0].Width != (int)width || _renderGraphs[1][0].Height != (int)height))
+                && (_renderGraphs[1][0].Width != width || _renderGraphs[1][0].Height != height))
             {
                 if (_renderGraphs.Any(graph => graph.Value.Any(g => g.NeedsRebuildOnResize())))
                 {

@@ -163,8 +163,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
                         log.Debug("Post Read");
                         Marshal.Copy(memLayered, memArray, 0, memSize);
                         var imagePtr = _data[idx][i][_downscaleLevel - 1].ToInt64();
-                        var tilePtr = imagePtr;
-                        var memset = (byte*)tilePtr;
+                        var memset = (byte*)imagePtr;
                         // The whole destination layer (Height rows of Width pixels) is cleared
                         // first, so pixels outside the tile read as zero.
                         long imageSizeToClear = Height;
@@ -250,8 +249,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
                 log.Debug("Post Read");
                 Marshal.Copy(memLayered, memArray, 0, memSize);
                 var imagePtr = _data[canvasIndex][layerIndex][_downscaleLevel - 1].ToInt64();
-                var tilePtr = imagePtr;
-                var memset = (byte*)tilePtr;
+                var memset = (byte*)imagePtr;
                 long imageSizeToClear = Height;
                 imageSizeToClear *= memLayer;
                 Unsafe.InitBlockUnaligned(memset, 0, (uint)imageSizeToClear);

@@ -31,7 +31,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
             Attributes.AssignAttribute("refract_backplate", context.Options.GetBool("refract_backplate"));
         }
 
-        public StellarCamera CameraHandle => Handle as StellarCamera;
+        public StellarCamera CameraHandle => Handle;
 
         public abstract CameraTypes CameraType { get; }
 
@@ -348,10 +348,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                 return 0;
             }
 
-            var zeroParallax = distanceToZeroParallax;
-            var cameraEyeSeparation = eyeSeparation;
-            int renderWidth = width;
-            return (int)(renderWidth * cameraEyeSeparation * .5f / (zeroParallax * Math.Tan(hfov * .5f)));
+            return (int)(width * eyeSeparation * .5f / (distanceToZeroParallax * Math.Tan(hfov * .5f)));
         }
     }
 }

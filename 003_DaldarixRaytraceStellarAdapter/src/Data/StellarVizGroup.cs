@@ -96,7 +96,7 @@ public class StellarVizGroup : IWorldTransformable
         // every other member. RemoveInstance also clears each member's ParentGroup.
         for (var i = _instancesList.Count - 1; i >= 0; i--)
         {
-            RemoveInstance(_instancesList[i] as StellarVizInstance);
+            RemoveInstance(_instancesList[i]);
         }
 
         // Names in group.Attached with no matching instance are skipped, so the group can end up

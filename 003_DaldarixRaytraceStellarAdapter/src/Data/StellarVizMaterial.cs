@@ -614,8 +614,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
 
         protected StellarVizShader FindTextureLookupShader(TextureChannel channel, TextureData textureData)
         {
-            var shaderName = Name;
-            var shader = StellarVizScene.Shaders.Get(shaderName);
+            var shader = StellarVizScene.Shaders.Get(Name);
             string linkedToParameter;
             // Most channels link through an intermediate node and use its "s" input. A normal map
             // links directly, but a displacement texture on the normal channel is treated like the
@@ -665,8 +664,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
 
         protected StellarVizShader FindTextureLookupShader(string linkedToParameter)
         {
-            var shaderName = Name;
-            var shader = StellarVizScene.Shaders.Get(shaderName);
+            var shader = StellarVizScene.Shaders.Get(Name);
             // Normal, clearcoat normal and displacement parameters are linked directly. Every
             // other parameter goes through the "s" input. Because an empty NormalEntry is
             // contained in every string, that default sends every parameter down the direct path.

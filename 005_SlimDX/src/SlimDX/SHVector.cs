@@ -187,7 +187,7 @@ namespace SlimDX
         {
             // This == resolves to the overloaded operator. For a null other it returns true
             // directly, so the method returns false.
-            if (other as SHVector == null)
+            if (other == null)
                 return false;
 
             if (ReferenceEquals(this, other))

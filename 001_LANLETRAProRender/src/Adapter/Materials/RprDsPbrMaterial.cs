@@ -141,8 +141,7 @@ namespace LANLETRA.ProRender.Adapter.Materials
             }
 
             // Weighted if a texture is connected or the value is greater than 0.001.
-            bool result = textureConnected || value > EPSILON;
-            return result;
+            return textureConnected || value > EPSILON;
         }
 
         /// <summary>
