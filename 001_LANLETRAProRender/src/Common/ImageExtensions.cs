@@ -312,8 +312,8 @@ namespace LANLETRA.ProRender.Common
             var width = image.Resolution.X;
             var height = image.Resolution.Y;
             // A newAspectRatio at or near zero means the frame is kept as is.
-            var changeAspectRatio = newAspectRatio > 0.0001f &&
-                                    !MathExtensions.AreEqual(newAspectRatio, (float) width / height, 0.0001f);
+            var changeAspectRatio = newAspectRatio > MathExtensions.Epsilon &&
+                                    !MathExtensions.AreEqual(newAspectRatio, (float) width / height, MathExtensions.Epsilon);
 
             if (ldrData != null)
             {

@@ -196,7 +196,7 @@ namespace LANLETRA.ProRender.RadeonProRender
 
             for (var s = 0; s < segments; s++)
             {
-                var a = (float)s / segments * ((float)Math.PI * 2);
+                var a = (float)s / segments * MathExtensions.TwoPI;
                 vertices.Add(Vector3.Transform(new Vector3((float)Math.Sin(a), 0, (float)Math.Cos(a)), rotation));
                 normals.Add(normal);
 
@@ -365,7 +365,7 @@ namespace LANLETRA.ProRender.RadeonProRender
 
             for (var segment = 0; segment < segments; segment++)
             {
-                var angle = (float)segment / segments * ((float)Math.PI * 2);
+                var angle = (float)segment / segments * MathExtensions.TwoPI;
                 var x = (float)Math.Sin(angle) * radius;
                 var y = (float)Math.Cos(angle) * radius;
 
