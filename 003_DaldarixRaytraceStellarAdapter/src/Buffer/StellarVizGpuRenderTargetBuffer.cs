@@ -214,7 +214,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
 		/// </summary>
 		private unsafe void SetStats(StellarVizRenderTarget target)
 		{
-			//PAG-451 This is a lot of work to potentially not produce a new texture
+			//This is a lot of work to potentially not produce a new texture
 			//GPU buffers must be valid first
 			List<StellarSharedBuffer> allLayers = [];
 			for (var i = 0; i < CanvasCount; i++)
