@@ -264,10 +264,10 @@ namespace LANLETRA.ProRender.RadeonProRender
             var indices = new List<int>();
 
             // When backFacing is set, all normals are flipped to point inward.
-            float _backFacing = backFacing ? -1 : 1;
+            float normalSign = backFacing ? -1 : 1;
 
             vertices.Add(new Vector3(0.0f, radius, 0.0f));
-            normals.Add(new Vector3(0.0f, _backFacing, 0.0f));
+            normals.Add(new Vector3(0.0f, normalSign, 0.0f));
 
             // Rings start at lat 1 and stop before vSegments, because the poles are added apart
             // from the loop.
@@ -285,7 +285,7 @@ namespace LANLETRA.ProRender.RadeonProRender
                     float y = (float)Math.Cos(a1) * radius;
                     vertices.Add(new Vector3(x, y, z));
                     normals.Add(Vector3.Normalize((new Vector3(x, y, z)) *
-                      _backFacing));
+                      normalSign));
 
                     // The first ring forms a fan with the top pole at index 0.
                     if (lat == 1)
@@ -325,7 +325,7 @@ namespace LANLETRA.ProRender.RadeonProRender
             }
 
             vertices.Add(new Vector3(0.0f, -radius, 0.0f));
-            normals.Add(new Vector3(0.0f, -_backFacing, 0.0f));
+            normals.Add(new Vector3(0.0f, -normalSign, 0.0f));
 
             // end is the index of the bottom pole, and the last ring takes up the hSegments
             // indices just before it.
