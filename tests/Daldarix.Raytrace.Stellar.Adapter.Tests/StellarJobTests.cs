@@ -67,16 +67,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                     s.DeclareMaterial(tx, "red", new PbrMaterial(), ("albedo", new Color3F(0.8f, 0.1f, 0.1f)));
                     s.DeclareMaterial(tx, "blue", new PbrMaterial(), ("albedo", new Color3F(0.1f, 0.1f, 0.8f)));
                     s.DeclareMaterial(tx, "sticker", new MatteMaterial { DiffuseColor = new Color3F(1f, 1f, 0f) });
-                    tx.DeclareShader(s.N("proj"), Function("transform", Matrix44.Identity));
-                    tx.DeclareShader(s.N("coord"), Function("projection_type", 0));
-                    var decal = new Decal
-                    {
-                        ProjectionReference = s.N("proj"), CoordinateProjectionReference = s.N("coord"),
-                        BoundsMin = new Float3(-4f, -3f, -8f), BoundsMax = new Float3(4f, 3f, 8f)
-                    };
-                    decal.AssignAttribute("material", s.N("sticker"));
-                    tx.DeclareDecal(s.N("decal"), decal);
-                    s.Place(tx, "decal_inst", s.N("decal"));
+                    DeclareStickerDecal(s, tx);
                     s.DeclareMesh(tx, "mesh1", "red", ("decals", new[] { s.N("decal_inst") }));
                     s.DeclareMesh(tx, "mesh2", "blue");
 
@@ -134,16 +125,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                 s.Declare(tx =>
                 {
                     s.DeclareMaterial(tx, "red", new PbrMaterial());
-                    tx.DeclareShader(s.N("proj"), Function("transform", Matrix44.Identity));
-                    tx.DeclareShader(s.N("coord"), Function("projection_type", 0));
-                    var decal = new Decal
-                    {
-                        ProjectionReference = s.N("proj"), CoordinateProjectionReference = s.N("coord"),
-                        BoundsMin = new Float3(-4f, -3f, -8f), BoundsMax = new Float3(4f, 3f, 8f)
-                    };
-                    decal.AssignAttribute("material", s.N("sticker"));
-                    tx.DeclareDecal(s.N("decal"), decal);
-                    s.Place(tx, "decal_inst", s.N("decal"));
+                    DeclareStickerDecal(s, tx);
                     s.DeclareMesh(tx, "mesh", "red", ("decals", new[] { s.N("decal_inst") }));
                     s.DeclareMaterial(tx, "sticker", new MatteMaterial { DiffuseColor = new Color3F(1f, 1f, 0f) });
                 });
@@ -421,6 +403,24 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                 AssertColor(0.6f, 1f, 1.8f, 1f, Pixel(target, 17 * 64 + 63));
                 AssertColor(0f, 0f, 0f, 0f, Pixel(target, 18 * 64 + 32));
             }
+        }
+
+        /// <summary>
+        /// A decal named "decal" with the material "sticker", projected through the shaders "proj"
+        /// and "coord", and its instance "decal_inst" in the root group.
+        /// </summary>
+        private static void DeclareStickerDecal(StellarTestScene s, ITransactionApi tx)
+        {
+            tx.DeclareShader(s.N("proj"), Function("transform", Matrix44.Identity));
+            tx.DeclareShader(s.N("coord"), Function("projection_type", 0));
+            var decal = new Decal
+            {
+                ProjectionReference = s.N("proj"), CoordinateProjectionReference = s.N("coord"),
+                BoundsMin = new Float3(-4f, -3f, -8f), BoundsMax = new Float3(4f, 3f, 8f)
+            };
+            decal.AssignAttribute("material", s.N("sticker"));
+            tx.DeclareDecal(s.N("decal"), decal);
+            s.Place(tx, "decal_inst", s.N("decal"));
         }
 
         private static Function Function(string key, object value)
