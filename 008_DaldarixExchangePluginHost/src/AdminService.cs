@@ -32,9 +32,7 @@ namespace Daldarix.Exchange.PluginHost
 			}
 			foreach (PlugInToken importerToken in PlugInStore.GetLoadedPlugins(typeof(ISceneImporter)))
 			{
-			    if (ImporterService.Hosts.Any(h => (h.State == CommunicationState.Opened || h.State == CommunicationState.Opening)
-			        && h.SingletonInstance is ImporterService
-			        && ((ImporterService)h.SingletonInstance).Importer.GetType() == importerToken.Type))
+			    if (ServingHosts(importerToken.Type).Any())
 			    {
 			        continue;
 			    }
@@ -55,24 +53,22 @@ namespace Daldarix.Exchange.PluginHost
 			Dictionary<Uri, string> ret = new Dictionary<Uri, string> ();
 			foreach (PlugInToken loadedPlugin in PlugInStore.GetLoadedPlugins(typeof(ISceneImporter)))
 			{
-				foreach (var serviceHost in ImporterService.Hosts)
+				foreach (var serviceHost in ServingHosts(loadedPlugin.Type))
 				{
-					if (serviceHost.State != CommunicationState.Opened && serviceHost.State != CommunicationState.Opening) 
-					{
-						continue;
-					}
-					ImporterService serviceInst = serviceHost.SingletonInstance as ImporterService;
-					if (serviceInst == null)
-					{
-						continue;
-					}
-					if (serviceInst.Importer.GetType() == loadedPlugin.Type)
-					{
-						ret [serviceHost.Description.Endpoints.First().Address.Uri] = loadedPlugin.FriendlyName;
-					}
+					ret [serviceHost.Description.Endpoints.First().Address.Uri] = loadedPlugin.FriendlyName;
 				}
 			}
 			return ret;
+		}
+
+		/// <summary>
+		/// The open or opening hosts whose importer service holds an importer of the given type.
+		/// </summary>
+		private static IEnumerable<ServiceHost> ServingHosts (Type importerType)
+		{
+			return ImporterService.Hosts.Where(serviceHost =>
+				(serviceHost.State == CommunicationState.Opened || serviceHost.State == CommunicationState.Opening)
+				&& (serviceHost.SingletonInstance as ImporterService)?.Importer.GetType() == importerType);
 		}
 
 		internal static void CreateAndStartService ()
