@@ -113,6 +113,12 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Tests
             Assert.Equal(new float[] { 201, 100, 11, 255 }, Pixels.At(image, 1, 1));
             Assert.Equal(new float[] { 207, 100, 17, 255 }, Pixels.At(image, 3, 0));
 
+            // Composing parts again stamps only the pixels they copy, so the watermark does not build up.
+            composer.Compose(Beauty4x2(), new Int2(3, 0), new Int2(4, 1));
+            composer.Compose(Beauty4x2(), new Int2(0, 1), new Int2(4, 2));
+            Assert.Equal(new float[] { 101, 50, 134, 255 }, Pixels.At(image, 3, 1));
+            Assert.Equal(new float[] { 255, 255, 255, 255 }, Pixels.At(image, 2, 1));
+
             // 8x2 opaque blue becomes 4x1 and covers the bottom row only.
             watermark.Watermark = WatermarkSource.Bgra(8, 2, Enumerable.Repeat(new byte[] { 255, 0, 0, 255 }, 16).SelectMany(p => p).ToArray());
             composer.Compose(Beauty4x2(), new Int2(0, 0), new Int2(4, 2));

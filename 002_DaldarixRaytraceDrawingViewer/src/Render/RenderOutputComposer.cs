@@ -39,7 +39,8 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Render
         /// <summary>
         /// Copies the region from blpixel (inclusive) to trpixel (exclusive), in source coordinates
         /// with the origin at the bottom, into every layer of every canvas. The watermark is
-        /// stamped over the full image after each layer is copied.
+        /// stamped over the copied region after each layer is copied; pixels outside it keep the
+        /// watermark they got when they were copied.
         /// </summary>
         public void Compose(IRenderTarget target, Int2 blpixel, Int2 trpixel)
         {
@@ -96,16 +97,17 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Render
                         CopyImagePartDelegate copier = GetCopyImagePartDelegate(target.GetPixelFormat(canvasIndex), tgtFormat);
                         IntPtr src = target.GetData(canvasIndex, layerIndex);
 
-                        // A null data pointer skips the copy. The existing image, if any, is still
-                        // watermarked.
+                        // A null data pointer skips the copy, and with it the watermark: only
+                        // freshly copied pixels get it.
                         if (src != IntPtr.Zero)
                         {
                             copier(blpixel, trpixel, src, target.Width, target.Height, composedBitmap);
                         }
 
-                        if (WatermarkImage.Watermark is not null)
+                        if (WatermarkImage.Watermark is not null && src != IntPtr.Zero)
                         {
-                            AddWatermark(composedBitmap);
+                            // The copied region with the rows flipped, as the image stores them.
+                            AddWatermark(composedBitmap, Rectangle.FromLTRB(blpixel.x, target.Height - trpixel.y, trpixel.x, target.Height - blpixel.y));
                         }
                     }
                 }
@@ -687,7 +689,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Render
             AddWatermark(PixelDataList[canvasIndex].Layers[layerIndex]);
         }
 
-        private void AddWatermark(Image target)
+        private void AddWatermark(Image target, Rectangle? region = null)
         {
             Image watermark = WatermarkImage.Watermark;
 
@@ -714,7 +716,7 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Render
                 rectangle.X = target.Width - rectangle.Width;
                 rectangle.Y = target.Height - rectangle.Height;
 
-                ImageTransformerBlender.BlendImage(target, watermark, rectangle, false);
+                ImageTransformerBlender.BlendImage(target, watermark, rectangle, false, region);
             }
         }
     }

@@ -54,18 +54,20 @@ namespace Daldarix.Common.Image
         /// <summary>
         /// Lays the source over the rectangle of the target (rows from the top), weighting by the
         /// source alpha; the source is sampled to fill the rectangle and parts outside the target
-        /// are left out. With premultipliedAlpha the source colours already carry their alpha.
+        /// are left out. With premultipliedAlpha the source colours already carry their alpha. A
+        /// clip limits the blend to the part of the rectangle inside it.
         /// </summary>
-        public static void BlendImage(Image target, Image source, Rectangle rectangle, bool premultipliedAlpha)
+        public static void BlendImage(Image target, Image source, Rectangle rectangle, bool premultipliedAlpha, Rectangle? clip = null)
         {
             ImageBuffer tgt = target.PrimaryImageBuffer;
             ImageBuffer src = source.PrimaryImageBuffer;
             float[] s = new float[4];
             float[] d = new float[4];
-            int yStart = Math.Max(rectangle.Top, 0);
-            int yEnd = Math.Min(rectangle.Bottom, tgt.Height);
-            int xStart = Math.Max(rectangle.Left, 0);
-            int xEnd = Math.Min(rectangle.Right, tgt.Width);
+            Rectangle area = Rectangle.Intersect(rectangle, clip ?? rectangle);
+            int yStart = Math.Max(area.Top, 0);
+            int yEnd = Math.Min(area.Bottom, tgt.Height);
+            int xStart = Math.Max(area.Left, 0);
+            int xEnd = Math.Min(area.Right, tgt.Width);
             for (int y = yStart; y < yEnd; y++)
             {
                 int sy = (y - rectangle.Y) * src.Height / rectangle.Height;
