@@ -43,7 +43,7 @@ namespace Daldarix.RenderOutputSettings.Tests
         }
 
         [Fact]
-        public void ManagerIgnoresLockAndUntrackedProfilesResetsOneAndRestoresTheStoredSnapshot()
+        public void ManagerIgnoresLockAndUntrackedProfilesResetsOneAndRestoresACopyOfTheStoredSnapshot()
         {
             var first = new RenderOutputProfile();
             var second = new RenderOutputProfile(RenderOutputCaptureMode.Animation);
@@ -61,7 +61,9 @@ namespace Daldarix.RenderOutputSettings.Tests
             manager.Reset(first);
             Assert.False(manager.IsModified(first));
             Assert.True(manager.IsModified(second));
-            Assert.Same(manager.Restore(second), manager.Restore(second));
+            // Edits to a restored profile leave the snapshot that the next restore returns.
+            manager.Restore(second).Name = "C";
+            Assert.Equal("Render Profile", manager.Restore(second).Name);
 
             manager.Clear();
             Assert.False(manager.IsModified(second));

@@ -109,13 +109,13 @@ namespace Daldarix.RenderOutputSettings.Profile
         }
 
         /// <summary>
-        /// Returns the stored snapshot itself, not a copy, so edits to the result also alter the
-        /// baseline until Reset replaces it.
+        /// Returns a copy of the stored snapshot (same id), so edits to the result leave the
+        /// baseline as it was.
         /// </summary>
         public IRenderOutputProfile Restore(IRenderOutputProfile renderOutputProfile)
         {
             var entry = _runtimeRenderProfilesToOriginalProfilesMapping.Keys.First(k => k.Profile == renderOutputProfile);
-            return _runtimeRenderProfilesToOriginalProfilesMapping[entry];
+            return (IRenderOutputProfile)_runtimeRenderProfilesToOriginalProfilesMapping[entry].Clone(false);
         }
 
         public void Clear()
