@@ -66,6 +66,21 @@ namespace LANLETRA.ProRender.Tests
                 Assert.IsType<RprMatteMaterial>(red);
                 Assert.True(scene.State.TryGetMaterial("glass", out _, out var glass));
                 Assert.IsType<RprGlassMaterial>(glass);
+
+                // A thumbnail context declaring an image under a name the main context holds replaces it.
+                string name;
+                using (var tx = scene.Api.CreateTransaction())
+                {
+                    name = ProRenderScene.Image(tx, 1f, 1f, 1f);
+                }
+                scene.Flush();
+                var black = new Image { Resolution = new Int2(1, 1), HDRColorData = new[] { 0f, 0f, 0f, 1f } };
+                using (var tx = scene.Api.CreateTransaction("thumbnail_scene_images"))
+                {
+                    tx.DeclareImage(name, black);
+                }
+                Assert.True(RprTransactionState.TryGetImage(name, out var image));
+                Assert.Same(black, image);
             }
         }
 

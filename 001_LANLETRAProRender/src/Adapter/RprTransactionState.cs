@@ -132,8 +132,8 @@ namespace LANLETRA.ProRender.Adapter
         };
 
         /// <summary>
-        /// This cache is shared by all instances of the class. DeclareImage throws if the same name
-        /// is declared twice.
+        /// This cache is shared by all instances of the class. Declaring a name again, in any
+        /// state, replaces its image.
         /// </summary>
         private static readonly Dictionary<string, Image> VizImages = new Dictionary<string, Image>();
 
@@ -1910,7 +1910,7 @@ namespace LANLETRA.ProRender.Adapter
                 };
             }
 
-            VizImages.Add(imageName, image);
+            VizImages[imageName] = image;
         }
 
         public void DeclareShader(string functionName, Function function)
