@@ -394,10 +394,11 @@ namespace LANLETRA.ProRender.Adapter.Materials
             Uber.SetCoatingColor(Color3F.White);
             Uber.SetCoatingRoughness(clearcoatRoughness);
 
-            // Sheen
+            // Sheen: the uber node has no sheen roughness, and the sheen colour alone sets the
+            // amount (black, the default, gives none).
             if (TransactionState.UberSupport.Sheen)
             {
-                Uber.SetSheenWeight(sheenRoughness);
+                Uber.SetSheenWeight(1.0f);
                 Uber.SetSheenColor(sheenColor);
                 Uber.SetSheenTint(1.0f);
             }

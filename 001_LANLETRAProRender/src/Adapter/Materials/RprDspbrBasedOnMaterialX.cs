@@ -303,7 +303,7 @@ namespace LANLETRA.ProRender.Adapter.Materials
                 Opacity = cutoutOpacityColor,
                 Specular = specular,
                 SpecularColor = specularTint,
-                Sheen = sheenRoughness,
+                Sheen = new MaterialXUniformFloat(1f),
                 SheenColor = sheenColorTrans,
                 SheenRoughness = sheenRoughness,
                 Coat = clearcoat,
