@@ -54,6 +54,10 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                 Assert.True(api.IsCpuEnabled());
                 Assert.False(api.IsGpuEnabled(id));
                 Assert.IsType<StellarVizRenderTargetBuffer>(api.CreateRenderTargetBuffer(s.ContextId));
+
+                // The machine's memory in bytes, past what an int holds.
+                var memTotalKb = long.Parse(File.ReadLines("/proc/meminfo").First().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]);
+                Assert.Equal(memTotalKb * 1024, api.GetPhysicalMemory());
             }
         }
 
@@ -114,6 +118,14 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                     Assert.True(shape.HasCutPlaneCaps);
                     Assert.Equal(new Float3(1f, 0f, 0f), ((StellarSpectrumParam)shape.FillingMaterial.Params["albedo"]).Value);
                 });
+
+                // A plane added before the kept one, then the kept one removed: only the new plane cuts.
+                var added = new Options.SectionPlane { Origin = new Float3(0f, 0f, 0f), Normal = Float3.XAxis };
+                foreach (var planes in new[] { new[] { added, new Options.SectionPlane { Origin = new Float3(0f, 1f, 0f), Normal = Float3.YAxis } }, new[] { added } })
+                {
+                    s.Declare(tx => tx.ModifyOptions(s.N("options"), new Options { EstablishSectionPlanes = true, SectionPlanes = planes }));
+                }
+                Assert.Equal(new Float3(-1f, 0f, 0f), engine.CutPlanes.Single().Normal);
             }
         }
 

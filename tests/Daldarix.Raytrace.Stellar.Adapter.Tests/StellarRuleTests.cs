@@ -60,6 +60,10 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                 Assert.Equal(new[] { BUFFER_SINK, ConversionStep, SWIZZLING, DENOISING_STEP, IMAGE_SOURCE }, ao.Select(step => step.Type).ToArray());
                 Assert.Equal(StellarRenderTechnique.AO, ((StellarImageSource)ao.Last()).Technique);
                 Assert.Equal(new[] { BUFFER_SINK, RENDER_DISTANCE }, Chain(target, RenderLayers.LAYER_DEPTH, 0).Select(step => step.Type).ToArray());
+
+                // With no supported canvas there is no shared buffer to store from, and no data.
+                target.SetMultiCanvases(RenderLayers.CRYPTOMATTE);
+                Assert.Equal(IntPtr.Zero, target.GetData(0, 0));
             }
         }
 
@@ -204,6 +208,30 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Tests
                 var orthoHandle = (StellarOrthoCamera)s.Scene.CurrentCamera(0).CameraHandle;
                 Assert.Equal(CameraTypes.Orthographic, s.Scene.CurrentCamera(0).CameraType);
                 Assert.Equal((4f * 64 / 36, 4f), (orthoHandle.SensorWidth, orthoHandle.SensorHeight));
+
+                // In stereo the orthographic camera fills both layers and is kept on the next change.
+                s.Context.RenderTechnique = StellarRenderTechnique.DefaultRaytracing;
+                s.Declare(tx => tx.UpdateStereo(true));
+                var right = s.Scene.CurrentCamera(1);
+                Assert.Equal(CameraTypes.Orthographic, right?.CameraType);
+                s.Declare(tx => tx.ModifyCamera(s.N("cam"), ortho));
+                Assert.Same(right, s.Scene.CurrentCamera(1));
+            }
+
+            // A camera that no instance places leaves stereo without its second layer.
+            using (var s = new StellarTestScene("unplaced"))
+            {
+                s.Context.RenderTechnique = StellarRenderTechnique.DefaultRaytracing;
+                s.Declare(tx =>
+                {
+                    tx.DeclareCamera(s.N("cam"), Camera());
+                    tx.UpdateStereo(true);
+                });
+                var right = s.Scene.CurrentCamera(1);
+                s.Declare(tx => tx.UpdateStereo(false));
+                Assert.True(right.Disposed);
+                Assert.Null(s.Scene.CurrentCamera(1));
+                Assert.Null(s.Context.StellarRenderConfig(1));
             }
         }
 

@@ -635,7 +635,7 @@ namespace LANLETRA.ProRender.Adapter
             }
         }
 
-        public int GetPhysicalMemory() => 0;
+        public long GetPhysicalMemory() => 0;
         public ILog Logger() => RprLog.Logger;
 
         public void LoadShaders()

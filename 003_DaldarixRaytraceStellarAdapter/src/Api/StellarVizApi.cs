@@ -790,10 +790,10 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Api
         /// Gets the total physical memory.
         /// </summary>
         /// <returns>The size of physical memory in bytes.</returns>
-        public int GetPhysicalMemory()
+        public long GetPhysicalMemory()
         {
             PerformanceCounter memoryCounter = new PerformanceCounter("Mono Memory", "Total Physical Memory");
-            return (int)memoryCounter.RawValue;
+            return memoryCounter.RawValue;
         }
 
         /// <summary>

@@ -194,7 +194,7 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
         }
 
         /// <summary>
-        /// Stores a single canvas and layer. Unlike the overload above, SetStats runs before the
+        /// Stores a single canvas and layer. As in the overload above, SetStats runs after the
         /// validity checks. It reads StellarSharedBuffer rather than the buffer for a particular
         /// downscale level.
         /// </summary>
@@ -202,7 +202,6 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
         {
             log.Debug("StoreFromRenderTarget");
             var stellarRT = renderTarget as StellarVizRenderTarget;
-            SetStats(stellarRT);
 
             if (stellarRT.Canvas(canvasIndex) == 0)
             {
@@ -222,6 +221,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Buffer
                                canvasIndex, layerIndex);
                 return;
             }
+
+            SetStats(stellarRT);
 
             var hasTileOffsets = !stellarRT.RenderRegionOffsets.Equals((0, 0, 0, 0));
             var strideWidth = Width;

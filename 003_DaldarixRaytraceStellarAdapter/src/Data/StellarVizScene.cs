@@ -311,10 +311,13 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                             SetCurrentCamera(i, new StellarViz360Camera(cameraName, _context, this, camera, i));
                         }
                         break;
-                    // An orthographic camera only fills layer 0. Any other layers are dropped by
-                    // the loop below.
+                    // An orthographic camera has no eye offset, so every layer gets the same
+                    // view.
                     case Common.Base.Types.CameraTypes.Orthographic:
-                        SetCurrentCamera(0, new StellarVizOrthoCamera(cameraName, _context, this, camera));
+                        for (int i = 0; i < _context.LayerCount; i++)
+                        {
+                            SetCurrentCamera(i, new StellarVizOrthoCamera(cameraName, _context, this, camera));
+                        }
                         break;
                 }
 
@@ -325,7 +328,8 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                     _context.RemoveStellarRenderConfig(i);
 
                     var currCamera = CurrentCamera(i);
-                    currCamera.ParentInstance.AttachedTransformable = null;
+                    if (currCamera.ParentInstance != null)
+                        currCamera.ParentInstance.AttachedTransformable = null;
                     currCamera.Dispose();
                     _currentCameras.Remove(currCamera);
                 }
@@ -1202,10 +1206,14 @@ namespace Daldarix.Raytrace.Stellar.Adapter.Data
                 for (int i = 0; i < Options.SectionPlanes.Length; i++)
                 {
                     var plane = Options.SectionPlanes[i];
-                    // New planes are named by their index in the options array.
+                    // New planes are named by the lowest number that no kept plane holds, which is
+                    // their index in the options array when no plane is kept.
                     if (_cutPlanes.Items.All(cp => plane != cp.CutPlaneData))
                     {
-                        _cutPlanes.AddCutPlane(new StellarVizCutPlane(i.ToString(), plane, this));
+                        var id = 0;
+                        while (_cutPlanes.Has(id.ToString()))
+                            id++;
+                        _cutPlanes.AddCutPlane(new StellarVizCutPlane(id.ToString(), plane, this));
                     }
                 }
 

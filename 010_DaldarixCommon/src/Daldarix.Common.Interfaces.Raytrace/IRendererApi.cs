@@ -96,7 +96,7 @@ namespace Daldarix.Common.Interfaces.Raytrace
 
         void SetGpus(List<IGpuDevice> gpus);
 
-        int GetPhysicalMemory();
+        long GetPhysicalMemory();
 
         ILog Logger();
 
