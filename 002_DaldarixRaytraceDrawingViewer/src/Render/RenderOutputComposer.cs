@@ -102,12 +102,12 @@ namespace Daldarix.Raytrace.Drawing.Viewer.Render
                         if (src != IntPtr.Zero)
                         {
                             copier(blpixel, trpixel, src, target.Width, target.Height, composedBitmap);
-                        }
 
-                        if (WatermarkImage.Watermark is not null && src != IntPtr.Zero)
-                        {
-                            // The copied region with the rows flipped, as the image stores them.
-                            AddWatermark(composedBitmap, Rectangle.FromLTRB(blpixel.x, target.Height - trpixel.y, trpixel.x, target.Height - blpixel.y));
+                            if (WatermarkImage.Watermark is not null)
+                            {
+                                // The copied region with the rows flipped, as the image stores them.
+                                AddWatermark(composedBitmap, Rectangle.FromLTRB(blpixel.x, target.Height - trpixel.y, trpixel.x, target.Height - blpixel.y));
+                            }
                         }
                     }
                 }
